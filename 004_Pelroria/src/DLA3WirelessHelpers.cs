@@ -215,7 +215,7 @@ public static class DLA3WirelessHelpers
                     if (!rp1210.IsConnected)
                         throw new ApplicationException(string.Format(Resources.FailedToConnectToDevice,
                             deviceStatus, rp1210.GetErrorText(deviceStatus)));
-                    deviceStatus = rp1210.SendCommand(RP1210SendCommands.WirelessDeviceType, ref btype, Convert.ToInt16(btype.Length));
+                    deviceStatus = rp1210.SendCommand(RP1210SendCommands.GetWlanModuleType, ref btype, Convert.ToInt16(btype.Length));
                 }
                 finally
                 {

@@ -27,7 +27,7 @@ public class FavoritesManager : IFavoritesManager
         // empty list. Entries are not trimmed, so "a, b" yields "a" and " b".
         var sb = new System.Text.StringBuilder(8192);
         GetPrivateProfileString("Favorites", "IpAddresses", string.Empty, sb, sb.Capacity, _favoritesFile);
-        return sb.ToString().Trim().Split(',', StringSplitOptions.RemoveEmptyEntries);
+        return sb.ToString().Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ public class WirelessSettings
 
     public WirelessSettings()
     {
-        AccessPointRegion = AccessPointRegion.US;
+        AccessPointRegion = AccessPointRegion.Usa;
         AccessPointChannel = 0;
         AccessPointIpAddress = new IPAddress(0);
         StationEnableDhcp = true;

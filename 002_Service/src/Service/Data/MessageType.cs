@@ -6,7 +6,8 @@ namespace Service.Data
     public enum MessageType
     {
         J1587_MESSAGE,
-        J1939_MESSAGE
+        J1939_MESSAGE,
+        J1939_MESSAGE_BOTTOM
     }
 
     /// <summary>

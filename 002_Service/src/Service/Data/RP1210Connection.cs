@@ -336,7 +336,7 @@ namespace Service.Data
                         {
                             // Try to get the connection speed (if we connected with autodetect speed).
                             byte[] bytes = new byte[17];
-                            ret = rp1210.SendCommand(RP1210SendCommands.ProtocolSpeed, ref bytes, (short)bytes.Length);
+                            ret = rp1210.SendCommand(RP1210SendCommands.GetProtocolConnectionSpeed, ref bytes, (short)bytes.Length);
                             if (ret == (short)RP1210ErrorCodes.NoErrors)
                             {
                                 if (bytes != null) connSpeedStr = Encoding.ASCII.GetString(bytes);
@@ -364,7 +364,7 @@ namespace Service.Data
                                     do
                                     {
                                         bytes = new byte[17];
-                                        ret = rp1210.SendCommand(RP1210SendCommands.ProtocolSpeed, ref bytes, (short)bytes.Length);
+                                        ret = rp1210.SendCommand(RP1210SendCommands.GetProtocolConnectionSpeed, ref bytes, (short)bytes.Length);
                                         if (ret != (short)RP1210ErrorCodes.NoErrors)
                                         {
                                             break;
@@ -435,7 +435,7 @@ namespace Service.Data
             {
                 if (_rp1210 != null)
                 {
-                    short ret = _rp1210.SendCommand(RP1210SendCommands.SetEchoTransmittedMessages, ref sendCommandMsg, 1);
+                    short ret = _rp1210.SendCommand(RP1210SendCommands.EchoTransmittedMessages, ref sendCommandMsg, 1);
                     // Echo counts as on only when the driver accepts the command. ReadThread uses
                     // this flag to tell echoes apart from vehicle traffic.
                     _echoOn = (ret == (short)RP1210ErrorCodes.NoErrors);

@@ -51,7 +51,7 @@ namespace Service.Data
                         {
                             // Line breaks and spaces are stripped so that " 1FT,\r\n 1FD" splits
                             // into "1FT" and "1FD".
-                            var codes = child.InnerText.Replace("\r\n", string.Empty).Replace(" ", string.Empty).Split(",");
+                            var codes = child.InnerText.Replace("\r\n", string.Empty).Replace(" ", string.Empty).Split(',');
                             foreach (var code in codes)
                             {
                                 // The match is ordinal and case-sensitive, so a lowercase VIN

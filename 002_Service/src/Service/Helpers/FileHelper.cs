@@ -82,7 +82,7 @@ namespace Service.Helpers
                             if (!Path.GetInvalidFileNameChars().Where(x => x != '\\' && filePath.Contains(x)).ToList()
                                 .Any())
                             {
-                                if (!path.EndsWith('\\') && !path.EndsWith('/'))
+                                if (!path.EndsWith("\\") && !path.EndsWith("/"))
                                 {
                                     return true;
                                 }

@@ -1,0 +1,6 @@
+namespace Pelroria;
+
+/// <summary>
+/// Receives a line of diagnostic text.
+/// </summary>
+public delegate void WriteDiagHandler(string msg);
