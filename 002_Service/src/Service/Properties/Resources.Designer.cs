@@ -41,9 +41,21 @@ namespace Service.Properties {
             }
         }
         
+        public static string AdapterInfoFormat {
+            get {
+                return ResourceManager.GetString("AdapterInfoFormat", resourceCulture);
+            }
+        }
+        
         public static string AdapterNotConfiguredForBT {
             get {
                 return ResourceManager.GetString("AdapterNotConfiguredForBT", resourceCulture);
+            }
+        }
+        
+        public static string AdapterNotPaired {
+            get {
+                return ResourceManager.GetString("AdapterNotPaired", resourceCulture);
             }
         }
         
@@ -89,9 +101,39 @@ namespace Service.Properties {
             }
         }
         
+        public static string ComponentInfoFormat {
+            get {
+                return ResourceManager.GetString("ComponentInfoFormat", resourceCulture);
+            }
+        }
+        
+        public static string Connect {
+            get {
+                return ResourceManager.GetString("Connect", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionFailed {
+            get {
+                return ResourceManager.GetString("ConnectionFailed", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionFailedRp1210 {
+            get {
+                return ResourceManager.GetString("ConnectionFailedRp1210", resourceCulture);
+            }
+        }
+        
         public static string DirectoryErrorMessage {
             get {
                 return ResourceManager.GetString("DirectoryErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string Disconnect {
+            get {
+                return ResourceManager.GetString("Disconnect", resourceCulture);
             }
         }
         
@@ -164,6 +206,12 @@ namespace Service.Properties {
         public static string InitiatePairing {
             get {
                 return ResourceManager.GetString("InitiatePairing", resourceCulture);
+            }
+        }
+        
+        public static string LogFileInvalid {
+            get {
+                return ResourceManager.GetString("LogFileInvalid", resourceCulture);
             }
         }
         
@@ -245,9 +293,57 @@ namespace Service.Properties {
             }
         }
         
+        public static string StatsConnectionSpeed {
+            get {
+                return ResourceManager.GetString("StatsConnectionSpeed", resourceCulture);
+            }
+        }
+        
+        public static string StatsMessagesReceived {
+            get {
+                return ResourceManager.GetString("StatsMessagesReceived", resourceCulture);
+            }
+        }
+        
+        public static string StatsMessagesTransmitted {
+            get {
+                return ResourceManager.GetString("StatsMessagesTransmitted", resourceCulture);
+            }
+        }
+        
+        public static string StatsNoDataEvents {
+            get {
+                return ResourceManager.GetString("StatsNoDataEvents", resourceCulture);
+            }
+        }
+        
+        public static string StatsParameter {
+            get {
+                return ResourceManager.GetString("StatsParameter", resourceCulture);
+            }
+        }
+        
+        public static string StatsProtocol {
+            get {
+                return ResourceManager.GetString("StatsProtocol", resourceCulture);
+            }
+        }
+        
         public static string Success {
             get {
                 return ResourceManager.GetString("Success", resourceCulture);
+            }
+        }
+        
+        public static string TraceFileInvalid {
+            get {
+                return ResourceManager.GetString("TraceFileInvalid", resourceCulture);
+            }
+        }
+        
+        public static string TraceNotConnected {
+            get {
+                return ResourceManager.GetString("TraceNotConnected", resourceCulture);
             }
         }
         

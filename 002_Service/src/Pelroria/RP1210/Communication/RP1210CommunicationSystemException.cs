@@ -15,7 +15,17 @@ namespace Pelroria.RP1210.Communication
             /// <summary>
             /// The RP1210 Comunication system was unable to create the specified directory.
             /// </summary>
-            UnableToCreateDirectory
+            UnableToCreateDirectory,
+
+            /// <summary>
+            /// The directory of the specified file does not exist.
+            /// </summary>
+            RP1210DirectoryNotFound,
+
+            /// <summary>
+            /// The specified trace file could not be opened or created.
+            /// </summary>
+            CannotOpenOrCreateTraceFile
         }
 
         /// <summary>
