@@ -1,0 +1,111 @@
+using System.Windows.Forms;
+using Pelroria;
+using Pelroria.RP1210.Communication;
+using Pelroria.Windows.Forms;
+using Xunit;
+
+namespace AdapterTool.Tests;
+
+/// <summary>
+/// The adapter search (DeviceFinder) over USB (the WMI stand-in on a device tree the test makes),
+/// Bluetooth (the Bluetooth stand-in) and the network, with its log in a diagnostics window.
+/// Runs in a network namespace with only loopback up, where the network branch finds no interface.
+/// </summary>
+public class AdapterSearchTests
+{
+    public const string BluetoothDevices = @"10:11:12:13:14:15 0 0 DLA3-0042
+40:41:42:43:44:45 1 1 DLA3-0100
+50:51:52:53:54:55 0 0 Phone of Bob
+";
+
+    /// <summary>
+    /// Plugs the adapter into USB (or unplugs it) and puts the Bluetooth devices in range.
+    /// </summary>
+    public static void SetUpHosts(bool usbAdapterPlugged)
+    {
+        string root = Path.GetFullPath(usbAdapterPlugged ? "usb-plugged" : "usb-empty");
+        string device = Path.Combine(root, "1-1");
+        Directory.CreateDirectory(root);
+        if (usbAdapterPlugged)
+        {
+            Directory.CreateDirectory(device);
+            File.WriteAllText(Path.Combine(device, "idVendor"), "35ac\n");
+            File.WriteAllText(Path.Combine(device, "idProduct"), "0000\n");
+            File.WriteAllText(Path.Combine(device, "serial"), "DLA3USB1\n");
+        }
+
+        Environment.SetEnvironmentVariable("MANAGEMENT_USB_ROOT", root);
+        File.WriteAllText("bluetooth.txt", BluetoothDevices);
+        Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", Path.GetFullPath("bluetooth.txt"));
+    }
+
+    /// <summary>
+    /// A FormDiagnostics shown on a UI thread of its own and registered in Mediator.
+    /// </summary>
+    private sealed class DiagnosticsWindow : IDisposable
+    {
+        private readonly Thread _thread;
+        private FormDiagnostics _form;
+
+        public DiagnosticsWindow()
+        {
+            var shown = new ManualResetEventSlim();
+            _thread = new Thread(() =>
+            {
+                _form = new FormDiagnostics();
+                _form.Shown += (sender, e) => shown.Set();
+                Application.Run(_form);
+            });
+            _thread.SetApartmentState(ApartmentState.STA);
+            _thread.IsBackground = true;
+            _thread.Start();
+            Assert.True(shown.Wait(10000));
+            Mediator.Add("FormDiagnostics", _form);
+        }
+
+        public string Log => (string)_form.Invoke(new Func<string>(() => _form.textBox1.Text));
+
+        public void Dispose()
+        {
+            Mediator.Remove("FormDiagnostics");
+            _form.Invoke(new Action(_form.Close));
+            _thread.Join();
+        }
+    }
+
+    [Fact]
+    public async Task TheSearchFindsTheUsbAndBluetoothAdapters()
+    {
+        SetUpHosts(usbAdapterPlugged: true);
+        TestBench.ConnectAdapter("DLA332");
+        using var rp1210 = new RP1210Impl("DLA332");
+        await DLA3WirelessHelpers.ResetWirelessSettingsToFactoryDefaults(rp1210);
+        var settings = await DLA3WirelessHelpers.GetConfigurationAsync(rp1210);
+        settings.SecurityType = SecurityType.Bluetooth;
+        await DLA3WirelessHelpers.SetConfigurationAsync(rp1210, settings);
+        using var diagnostics = new DiagnosticsWindow();
+        var finder = new DeviceFinder(288, "DLA3-", "DLA332", new FavoritesManager(Path.GetFullPath("Favorites.ini")));
+
+        var adapters = await finder.FindThread(rp1210);
+
+        var usb = adapters.Single(a => a.OnlineStatus == OnlineStatus.Usb);
+        Assert.Equal(("DLA3-0042", AdapterWirelessMode.Bluetooth, 288), (usb.DeviceName, usb.WirelessMode, usb.OEMID));
+        Assert.Equal(new[] { "0A:0B:0C:0D:0E:0F", "WL 2.0", "FW 3.1.7", "10:11:12:13:14:15", "BT 5.1" },
+            new[] { usb.WiFiHardwareAddress, usb.WiFiDriverVersion, usb.WirelessFirmwareVersion, usb.BluetoothHardwareAddress, usb.BluetoothDriverVersion });
+        // The search asks for Bluetooth devices the PC does not know yet: the paired DLA3-0100 is
+        // not among them, and the phone has another name.
+        var bluetooth = adapters.Single(a => a.OnlineStatus == OnlineStatus.Bluetooth);
+        Assert.Equal(("DLA3-0042", "10:11:12:13:14:15", false, AdapterWirelessMode.Bluetooth),
+            (bluetooth.DeviceName, bluetooth.BluetoothHardwareAddress, bluetooth.BluetoothPaired, bluetooth.WirelessMode));
+        Assert.Equal(2, adapters.Count);
+
+        SetUpHosts(usbAdapterPlugged: false);
+        var afterUnplug = await finder.FindThread(rp1210);
+
+        Assert.DoesNotContain(afterUnplug, a => a.OnlineStatus == OnlineStatus.Usb);
+        Assert.Single(afterUnplug);
+        string log = diagnostics.Log;
+        Assert.Contains("Search Started", log);
+        Assert.Contains("Search Finished", log);
+    }
+}
