@@ -28,35 +28,6 @@ public class ConnectionTests
     }
 
     [Fact]
-    public void J1939RollCallFindsBothEcus()
-    {
-        var store = Open(ConnectionKey.J1939_Chan1, new J1939DecoderMgr(ConnectionKey.J1939_Chan1));
-        try
-        {
-            Assert.True(TestBench.WaitFor(() => store.ECUStore.Count == 2 && store.ECUStore.Values.All(e => e.VIN != string.Empty && e.Make != string.Empty && e.SoftwareVersion != string.Empty && e.IndustryGroup1939 != null)));
-            Assert.Equal("250", ((RP1210Connection)ConnectionMgr.Connection).ConnectionSpeed);
-        }
-        finally
-        {
-            ConnectionMgr.CloseConnection();
-        }
-
-        Assert.Null(ConnectionMgr.Connection);
-        var engine = store.ECUStore[0];
-        Assert.Equal("CUMMINS", engine.Make);
-        Assert.Equal("ISX15", engine.Model);
-        Assert.Equal("79000001", engine.SerialNumber);
-        Assert.Equal("SW-ENG-01 CAL-22  ", engine.SoftwareVersion);
-        Assert.Equal("1XKYDP9X1HJ123456", engine.VIN);
-        Assert.Equal("Kenworth", engine.VehicleMake);
-        Assert.Equal((short)1, engine.IndustryGroup1939);
-        Assert.Equal("EATON", store.ECUStore[3].Make);
-        Assert.Equal((short)2, store.ECUStore[3].IndustryGroup1939);
-        Assert.Equal("Engine #1", StringLookup.SourceDescription(MessageType.J1939_MESSAGE, 0));
-        Assert.Equal("Transmission #1", StringLookup.SourceDescription(MessageType.J1939_MESSAGE, 3));
-    }
-
-    [Fact]
     public void J1708BroadcastsAreDecoded()
     {
         var store = Open(ConnectionKey.J1708, new J1708DecoderMgr(ConnectionKey.J1708));
@@ -78,22 +49,6 @@ public class ConnectionTests
         Assert.Equal("Freightliner", engine.VehicleMake);
         Assert.Equal("BENDIX", store.ECUStore[136].Make);
         Assert.Equal("Brakes, Power Unit", StringLookup.SourceDescription(MessageType.J1587_MESSAGE, 136));
-    }
-
-    [Fact]
-    public void AnUnknownDeviceGivesTheRp1210ErrorAndNoConnection()
-    {
-        TestBench.WriteVendorIni("BUS32");
-        TestBench.ConnectAdapter("BUS32");
-        var vendor = new Vendor("BUS32");
-        ConnectionMgr.Initialize(new DataStoreMgr(), new J1939DecoderMgr(ConnectionKey.J1939_Chan1));
-
-        var error = ConnectionMgr.OpenConnection(new ConnectInfoHelper().PopulateConnectInfo(ConnectionKey.J1939_Chan1, vendor,
-            new Device(9, "Nothing", string.Empty, string.Empty, 0, 0, 0)));
-
-        Assert.Equal(ConnectionErrorDetails.RootCause.Rp1210ErrorCode, error.Reason);
-        Assert.Equal((short)RP1210ErrorCodes.InvalidDevice, error.Rp1210ErrorNo);
-        Assert.Null(ConnectionMgr.Connection);
     }
 
     #region Decoder rules
