@@ -13,32 +13,6 @@ namespace AdapterTool.Tests;
 /// </summary>
 public class AdapterSearchTests
 {
-    public const string BluetoothDevices = @"10:11:12:13:14:15 0 0 DLA3-0042
-40:41:42:43:44:45 1 1 DLA3-0100
-50:51:52:53:54:55 0 0 Phone of Bob
-";
-
-    /// <summary>
-    /// Plugs the adapter into USB (or unplugs it) and puts the Bluetooth devices in range.
-    /// </summary>
-    public static void SetUpHosts(bool usbAdapterPlugged)
-    {
-        string root = Path.GetFullPath(usbAdapterPlugged ? "usb-plugged" : "usb-empty");
-        string device = Path.Combine(root, "1-1");
-        Directory.CreateDirectory(root);
-        if (usbAdapterPlugged)
-        {
-            Directory.CreateDirectory(device);
-            File.WriteAllText(Path.Combine(device, "idVendor"), "35ac\n");
-            File.WriteAllText(Path.Combine(device, "idProduct"), "0000\n");
-            File.WriteAllText(Path.Combine(device, "serial"), "DLA3USB1\n");
-        }
-
-        Environment.SetEnvironmentVariable("MANAGEMENT_USB_ROOT", root);
-        File.WriteAllText("bluetooth.txt", BluetoothDevices);
-        Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", Path.GetFullPath("bluetooth.txt"));
-    }
-
     /// <summary>
     /// A FormDiagnostics shown on a UI thread of its own and registered in Mediator.
     /// </summary>
@@ -76,7 +50,7 @@ public class AdapterSearchTests
     [Fact]
     public async Task TheSearchFindsTheUsbAndBluetoothAdapters()
     {
-        SetUpHosts(usbAdapterPlugged: true);
+        TestBench.SetUpHosts(usbAdapterPlugged: true);
         TestBench.ConnectAdapter("DLA332");
         using var rp1210 = new RP1210Impl("DLA332");
         await DLA3WirelessHelpers.ResetWirelessSettingsToFactoryDefaults(rp1210);
@@ -99,7 +73,7 @@ public class AdapterSearchTests
             (bluetooth.DeviceName, bluetooth.BluetoothHardwareAddress, bluetooth.BluetoothPaired, bluetooth.WirelessMode));
         Assert.Equal(2, adapters.Count);
 
-        SetUpHosts(usbAdapterPlugged: false);
+        TestBench.SetUpHosts(usbAdapterPlugged: false);
         var afterUnplug = await finder.FindThread(rp1210);
 
         Assert.DoesNotContain(afterUnplug, a => a.OnlineStatus == OnlineStatus.Usb);

@@ -66,7 +66,7 @@ public class AdapterSettingsViewModelTests
     [Fact]
     public async Task TheSearchListsEachAdapterOnceAndSelectingItReachesTheAdapter()
     {
-        AdapterSearchTests.SetUpHosts(usbAdapterPlugged: true);
+        TestBench.SetUpHosts(usbAdapterPlugged: true);
         TestBench.ConnectAdapter("DLA332");
         using var wireless = new WirelessSettingsViewModel();
 
@@ -94,7 +94,7 @@ public class AdapterSettingsViewModelTests
     [Fact]
     public async Task BluetoothDevicesArePairedAndForgotten()
     {
-        AdapterSearchTests.SetUpHosts(usbAdapterPlugged: false);
+        TestBench.SetUpHosts(usbAdapterPlugged: false);
         var radios = BluetoothRadio.FindAllRadios();
         try
         {

@@ -119,6 +119,35 @@ Devices=1,7
     }
 
     /// <summary>
+    /// The Bluetooth devices in range: one adapter not yet paired, one paired, and a phone.
+    /// </summary>
+    public const string BluetoothDevices = @"10:11:12:13:14:15 0 0 DLA3-0042
+40:41:42:43:44:45 1 1 DLA3-0100
+50:51:52:53:54:55 0 0 Phone of Bob
+";
+
+    /// <summary>
+    /// Plugs the adapter into USB (or unplugs it) and puts the Bluetooth devices in range.
+    /// </summary>
+    public static void SetUpHosts(bool usbAdapterPlugged)
+    {
+        string root = Path.GetFullPath(usbAdapterPlugged ? "usb-plugged" : "usb-empty");
+        string device = Path.Combine(root, "1-1");
+        Directory.CreateDirectory(root);
+        if (usbAdapterPlugged)
+        {
+            Directory.CreateDirectory(device);
+            File.WriteAllText(Path.Combine(device, "idVendor"), "35ac\n");
+            File.WriteAllText(Path.Combine(device, "idProduct"), "0000\n");
+            File.WriteAllText(Path.Combine(device, "serial"), "DLA3USB1\n");
+        }
+
+        Environment.SetEnvironmentVariable("MANAGEMENT_USB_ROOT", root);
+        File.WriteAllText("bluetooth.txt", BluetoothDevices);
+        Environment.SetEnvironmentVariable("BLUETOOTH_STANDIN_DEVICES", Path.GetFullPath("bluetooth.txt"));
+    }
+
+    /// <summary>
     /// Waits until the condition holds, for at most the given time.
     /// </summary>
     public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)

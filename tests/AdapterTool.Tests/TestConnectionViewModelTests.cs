@@ -132,7 +132,7 @@ public class TestConnectionViewModelTests
             await _connection.DisconnectAsync();
         }
 
-        Assert.True(recording.Wait(5000));
+        Assert.Same(recording, await Task.WhenAny(recording, Task.Delay(5000)));
         Assert.False(trace.Recording);
         string[] lines = File.ReadAllLines(trace.FileName);
         Assert.StartsWith("cm\t", lines[0]);
