@@ -11,7 +11,7 @@ namespace SharedUI
         /// <param name="error">Error code to interpret.</param>
         /// <param name="filePath">File path.</param>
         /// <returns>A human readable string containing the error condition.</returns>
-        public static string FromRP1210SystemExceptionError(RP1210CommunicationSystemException.SystemErrors error, string? filePath = null)
+        public static string FromRP1210SystemExceptionError(this RP1210CommunicationSystemException.SystemErrors error, string? filePath = null)
         {
             // Add the most common errors as they are discovered.
 

@@ -8,6 +8,7 @@ using Shared.Wireless;
 using SharedUI.Views;
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace SharedUI
 {
@@ -133,7 +134,7 @@ namespace SharedUI
                 return true;
             }
 
-            if (settings.SecurityType == SecurityType.BluetoothPairing)
+            if (settings.SecurityType == SecurityType.Bluetooth)
             {
                 PairBluetooth pairBluetooth = new(_vendorID);
                 pairBluetooth.Show(vendor, true);

@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Shared.NativeMethods;
 using Shared;
-using User_Controls.Dialogs;
 using AdaptersDataGrid = System.Windows.Controls.DataGrid;
 using Button = System.Windows.Controls.Button;
 
@@ -89,7 +87,7 @@ namespace SharedUI.Views
 
             var pairBluetooth = new PairBluetooth(WirelessSettingsViewModel.VendorID);
 
-            pairBluetooth.Show(WirelessSettingsViewModel.RP1210, hideSerialNumber: false);
+            pairBluetooth.Show(WirelessSettingsViewModel.RP1210, isContinuationFromSaveConfiguration: false);
 
             _dispatcherTimer.Start();
         }
