@@ -80,6 +80,8 @@ public class AdapterSettingsViewModelTests
 
         wireless.SelectAdapter(adapter);
         Assert.True(adapter.Selected);
+        await wireless.FindAdaptersAsync();
+        Assert.True(Assert.Single(wireless.Adapters).Selected);
         using (var rp1210 = new RP1210Impl("DLA332"))
         {
             IoctlHelper.GetSelectedDevice(rp1210, out string selected);

@@ -60,12 +60,19 @@ public class TestConnectionViewModelTests
             (engine.Name, engine.Make, engine.Model, engine.SerialNumber, engine.SoftwareVersion, engine.VIN, engine.VehicleMake));
         Assert.Equal(Resources.ComponentInfoDefault, components.ComponentInfo);
 
+        components.AddOrRemoveComponents(ecus);
+        Assert.Same(engine, components.Components.Single(c => c.Source == 0));
+
         components.SetSelectedComponent(engine);
         Assert.Contains("CUMMINS", components.ComponentInfo);
         Assert.Contains("Engine #1", components.ComponentInfo);
 
         components.AddOrRemoveComponents(ecus.Where(e => e.Source == 3).ToList());
         Assert.Equal("Transmission #1", components.Components.Single().Name);
+
+        // The closed connection reports no ECUs.
+        _connection.UpdateECUList();
+        Assert.Empty(components.Components);
     }
 
     [Fact]

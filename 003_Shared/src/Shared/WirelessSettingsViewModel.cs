@@ -16,6 +16,7 @@ namespace Shared
     {
         private readonly WirelessSettingsModel _model = new WirelessSettingsModel();
         private string _highlightedAdapterInfo = string.Empty;
+        private AdapterModel? _highlightedAdapter;
 
         /// <summary>
         /// The program's icon, shown by the wireless dialogs.
@@ -34,7 +35,15 @@ namespace Shared
         /// <summary>
         /// The adapter highlighted in the grid.
         /// </summary>
-        public AdapterModel? HighlightedAdapter { get; set; }
+        public AdapterModel? HighlightedAdapter
+        {
+            get => _highlightedAdapter;
+            set
+            {
+                _highlightedAdapter = value;
+                OnPropertyChanged();
+            }
+        }
 
         public string HighlightedAdapterInfo
         {
@@ -64,11 +73,17 @@ namespace Shared
             }
 
             await _model.FindDevicesAsync(RP1210);
+            // Each search makes new adapter entries: the highlight and the selection are carried
+            // over by name.
+            string? highlighted = HighlightedAdapter?.Name;
             Adapters.Clear();
             foreach (AdapterModel adapter in _model.Adapters)
             {
+                adapter.Selected |= adapter.Name == _model.SelectedAdapterName;
                 Adapters.Add(adapter);
             }
+
+            HighlightedAdapter = Adapters.FirstOrDefault(adapter => adapter.Name == highlighted);
         }
 
         /// <summary>

@@ -40,21 +40,28 @@ namespace Shared.Components
 
             foreach (ECU ecu in ecus)
             {
+                var updated = new ComponentModel(ecu);
                 int index = Components.ToList().FindIndex(component => IsSame(component, ecu));
                 if (index < 0)
                 {
-                    Components.Add(new ComponentModel(ecu));
+                    Components.Add(updated);
                 }
-                else
+                else if (Describe(Components[index]) != Describe(updated))
                 {
-                    Components[index] = new ComponentModel(ecu);
+                    // Rows whose values did not change stay, so the grid keeps its selection.
+                    Components[index] = updated;
                 }
             }
         }
 
         public void SetSelectedComponent(ComponentModel component)
         {
-            ComponentInfo = string.Format(Resources.ComponentInfoFormat, component.Name, component.Source, component.Make,
+            ComponentInfo = Describe(component);
+        }
+
+        private static string Describe(ComponentModel component)
+        {
+            return string.Format(Resources.ComponentInfoFormat, component.Name, component.Source, component.Make,
                 component.Model, component.SerialNumber, component.SoftwareVersion, component.VIN, component.VehicleMake);
         }
 

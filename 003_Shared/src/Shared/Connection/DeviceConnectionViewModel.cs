@@ -129,6 +129,8 @@ namespace Shared.Connection
         public async Task DisconnectAsync()
         {
             await Task.Run(() => ConnectionMgr.CloseConnection());
+            // A closed connection has no ECUs left to report.
+            _dataStore = new DataStoreMgr();
             IsConnected = false;
             OnConnected?.Invoke(false);
         }
