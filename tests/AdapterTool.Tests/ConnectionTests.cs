@@ -1,6 +1,5 @@
 using Pelroria.RP1210.Communication;
 using Service.Data;
-using Service.Decoding;
 using Service.Decoding.J1708;
 using Service.Decoding.J1939;
 using Service.Helpers;
@@ -9,28 +8,21 @@ using Xunit;
 namespace AdapterTool.Tests;
 
 /// <summary>
-/// One connection as the program opens it: ConnectInfoHelper, ConnectionMgr, RP1210Connection and
-/// RP1210Impl on the adapter stand-in, with the roll call and the decoders filling the data store.
+/// A J1708 connection as the program opens it (ConnectInfoHelper, ConnectionMgr, RP1210Connection
+/// and RP1210Impl on the adapter stand-in), and the decoder rules the connections rest on.
 /// </summary>
 public class ConnectionTests
 {
-    private static DataStoreMgr Open(string protocol, DecoderMgrBase decoder, int deviceId = 1)
+    [Fact]
+    public void J1708BroadcastsAreDecoded()
     {
         TestBench.WriteVendorIni("BUS32");
         TestBench.ConnectAdapter("BUS32");
         var vendor = new Vendor("BUS32");
-        var device = new Device(deviceId, "USB Link", string.Empty, string.Empty, 0, 0, 0);
         var store = new DataStoreMgr();
-        ConnectionMgr.Initialize(store, decoder);
-        var error = ConnectionMgr.OpenConnection(new ConnectInfoHelper().PopulateConnectInfo(protocol, vendor, device));
-        Assert.Null(error?.Reason);
-        return store;
-    }
+        ConnectionMgr.Initialize(store, new J1708DecoderMgr(ConnectionKey.J1708));
 
-    [Fact]
-    public void J1708BroadcastsAreDecoded()
-    {
-        var store = Open(ConnectionKey.J1708, new J1708DecoderMgr(ConnectionKey.J1708));
+        Assert.Null(ConnectionMgr.OpenConnection(new ConnectInfoHelper().PopulateConnectInfo(ConnectionKey.J1708, vendor, vendor.Devices[0])));
         try
         {
             Assert.True(TestBench.WaitFor(() => store.ECUStore.Count == 2 && store.ECUStore.Values.All(e => e.VIN != string.Empty && e.Make != string.Empty && e.SoftwareVersion != string.Empty)));
