@@ -58,9 +58,6 @@ public class PropertyDataCollection : IEnumerable<PropertyData>
         _items = new List<PropertyData>(properties);
     }
 
-    /// <summary>Number of properties.</summary>
-    public int Count => _items.Count;
-
     /// <summary>Enumerates the properties.</summary>
     public IEnumerator<PropertyData> GetEnumerator()
     {
