@@ -13,12 +13,16 @@
  * '#' lines ignored; "ecu N", "mid N" and "adapter" start a block:
  *
  *     device 1                      adapter device ids (any number of lines)
+ *     channels 2                    J1939 channels (default 1); a J1939
+ *                                   connect string may name "Channel=N"
+ *                                   up to it.  Every channel sees this bus
  *     ecu 0                         J1939 source address
  *     name 0123456789ABCDEF         address-claim NAME (8 bytes, hex)
  *     comp MAKE*MODEL*SERIAL*       component id
  *     soft SW01*SW02*               software id fields
  *     vin 1XKYDP9X1HJ123456         VIN
- *     mid 128                       J1587 MID; comp, soft, vin as above
+ *     mid 128                       J1587 MID; comp, soft, vin as above;
+ *                                   broadcast on J1708 and on PLC (J2497)
  *     adapter                       wireless side of the adapter
  *     name / firmware / wifimac / wifidriver / btmac / btdriver /
  *     module (type byte) / security (factory-default security byte)
@@ -163,6 +167,7 @@ static int g_load_set;
 
 static int g_devices[MAX_DEVICES];
 static int g_num_devices;
+static int g_channels;
 static node_t g_ecus[MAX_ECUS];
 static int g_num_ecus;
 static node_t g_mids[MAX_MIDS];
@@ -291,6 +296,7 @@ static int load_bus(void)
     node_t *cur = NULL;
 
     g_num_devices = 0;
+    g_channels = 1;
     g_num_ecus = 0;
     g_num_mids = 0;
     memset(&g_adapter, 0, sizeof g_adapter);
@@ -341,6 +347,8 @@ static int load_bus(void)
         if (!strcasecmp(key, "device")) {
             if (g_num_devices < MAX_DEVICES)
                 g_devices[g_num_devices++] = (int)strtol(val, NULL, 0);
+        } else if (!strcasecmp(key, "channels")) {
+            g_channels = (int)strtol(val, NULL, 0);
         } else if (!strcasecmp(key, "ecu")) {
             block = B_ECU;
             cur = NULL;
@@ -594,9 +602,11 @@ EXPORT int16_t RP1210_ClientConnect(void *hwnd, int16_t nDeviceID,
         if (n < sizeof name) {
             memcpy(name, fpchProtocol, n);
             name[n] = '\0';
-            if (!strcasecmp(name, "J1939"))
+            const char *chan = strcasestr(fpchProtocol + n, "Channel=");
+            int channel = chan ? (int)strtol(chan + 8, NULL, 10) : 1;
+            if (!strcasecmp(name, "J1939") && channel >= 1 && channel <= g_channels)
                 proto = PROTO_J1939;
-            else if (!strcasecmp(name, "J1708"))
+            else if (!strcasecmp(name, "J1708") || !strcasecmp(name, "PLC"))
                 proto = PROTO_J1708;
             else if (!strcasecmp(name, "WIRELESS_CONFIG"))
                 proto = PROTO_WIRELESS;

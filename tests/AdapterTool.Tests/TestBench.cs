@@ -65,9 +65,9 @@ security 0
     }
 
     /// <summary>
-    /// Writes a vendor INI with device 1 (J1939 and J1708) and device 100 (the wireless module).
+    /// Writes a vendor INI with device 1 (J1939, J1708 and PLC) and device 100 (the wireless module).
     /// </summary>
-    public static string WriteVendorIni(string vendorId, string level = "C", bool canAutoBaud = true, string vendorInformation = "")
+    public static string WriteVendorIni(string vendorId, string level = "C", bool canAutoBaud = true, string vendorInformation = "", int j1939Channels = 0)
     {
         string path = Path.Combine(WindowsFolder, vendorId + ".ini");
         File.WriteAllText(path, $@"[VendorInformation]
@@ -76,13 +76,13 @@ RP1210={level}
 CANAutoBaud={(canAutoBaud ? "TRUE" : "FALSE")}
 TimestampWeight=1000
 Devices=100,1
-Protocols=1,2
+Protocols=1,2,3
 {vendorInformation}
 [DeviceInformation1]
 DeviceID=1
 DeviceName=USB Link
 DeviceDescription=USB connection
-MultiJ1939Channels=0
+MultiJ1939Channels={j1939Channels}
 
 [DeviceInformation100]
 DeviceID=100
@@ -100,6 +100,11 @@ ProtocolString=J1708
 ProtocolDescription=SAE J1708
 ProtocolSpeed=9600
 Devices=1,7
+
+[ProtocolInformation3]
+ProtocolString=PLC
+ProtocolDescription=SAE J2497
+Devices=1
 ");
         return path;
     }

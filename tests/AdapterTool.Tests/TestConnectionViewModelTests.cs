@@ -19,9 +19,9 @@ public class TestConnectionViewModelTests
     private readonly DeviceConnectionViewModel _connection = new DeviceConnectionViewModel();
     private readonly List<bool> _connectedEvents = new List<bool>();
 
-    private async Task<string> ConnectAsync(string protocol = ConnectionKey.J1939_Chan1, string bus = TestBench.TwoEcuBus)
+    private async Task<string> ConnectAsync(string protocol = ConnectionKey.J1939_Chan1, string bus = TestBench.TwoEcuBus, int j1939Channels = 0)
     {
-        TestBench.WriteVendorIni("BUS32");
+        TestBench.WriteVendorIni("BUS32", j1939Channels: j1939Channels);
         TestBench.ConnectAdapter("BUS32", bus);
         _connection.OnConnected += _connectedEvents.Add;
         _connection.SetSelectedVendor(new VendorModel(new Vendor("BUS32")));
@@ -73,6 +73,37 @@ public class TestConnectionViewModelTests
         // The closed connection reports no ECUs.
         _connection.UpdateECUList();
         Assert.Empty(components.Components);
+    }
+
+    [Fact]
+    public async Task J1939Channel2AndPlcListTheEcusOfTheirLinks()
+    {
+        var components = new ComponentsViewModel();
+        _connection.OnEcusFound += components.AddOrRemoveComponents;
+        string bus = "channels 2\n" + TestBench.TwoEcuBus;
+
+        foreach (string protocol in new[] { ConnectionKey.J1939_Chan2, ConnectionKey.PLC })
+        {
+            Assert.Equal(string.Empty, await ConnectAsync(protocol, bus, j1939Channels: 2));
+            Assert.Equal(new[] { "J1939", "J1939_Chan2", "J1708", "PLC" }, _connection.Protocols.Select(p => p.Key));
+            Assert.Equal("SAE J1939 (channel 2)", _connection.Protocols[1].Name);
+            try
+            {
+                uint[] sources = protocol == ConnectionKey.PLC ? new uint[] { 128, 136 } : new uint[] { 0, 3 };
+                Assert.True(TestBench.WaitFor(() =>
+                {
+                    _connection.UpdateECUList();
+                    return components.Components.Select(c => c.Source).OrderBy(s => s).SequenceEqual(sources);
+                }));
+            }
+            finally
+            {
+                await _connection.DisconnectAsync();
+            }
+        }
+
+        // The PLC connection's components are J1587 MIDs, decoded as J1708 ones.
+        Assert.All(components.Components, c => Assert.Equal(MessageType.J1587_MESSAGE, c.Protocol));
     }
 
     [Fact]

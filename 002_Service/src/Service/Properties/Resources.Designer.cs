@@ -257,6 +257,12 @@ namespace Service.Properties {
             }
         }
         
+        public static string ProtocolChannel {
+            get {
+                return ResourceManager.GetString("ProtocolChannel", resourceCulture);
+            }
+        }
+        
         public static string RP1210IoctlSetConfigFailed {
             get {
                 return ResourceManager.GetString("RP1210IoctlSetConfigFailed", resourceCulture);

@@ -69,16 +69,24 @@ namespace Shared.Connection
 
         /// <summary>
         /// Offers the protocols of the vendor that list this device and that the program connects
-        /// with.
+        /// with; J1939 once for each channel of a multi-channel device, up to three.
         /// </summary>
         public void SetSelectedDevice(DeviceModel device)
         {
             _device = device.Device;
             SelectedProtocol = null;
             Protocols.Clear();
+            string[] channelKeys = { ConnectionKey.J1939_Chan1, ConnectionKey.J1939_Chan2, ConnectionKey.J1939_Chan3 };
             foreach (ProtocolInfo protocol in _vendor?.Protocols ?? new List<ProtocolInfo>())
             {
-                if (protocol.Devices.Contains(_device) && ConnectionKey.SupportedKeys.Contains(protocol.ProtocolString))
+                if (protocol.ProtocolString == ConnectionKey.J1939_Chan1 && protocol.Devices.Contains(_device) && _device.J1939Channels > 1)
+                {
+                    for (int i = 0; i < Math.Min(_device.J1939Channels, channelKeys.Length); i++)
+                    {
+                        Protocols.Add(new ProtocolModel(protocol, channelKeys[i], string.Format(Resources.ProtocolChannel, protocol.Description, i + 1)));
+                    }
+                }
+                else if (protocol.Devices.Contains(_device) && ConnectionKey.SupportedKeys.Contains(protocol.ProtocolString))
                 {
                     Protocols.Add(new ProtocolModel(protocol));
                 }
@@ -110,8 +118,8 @@ namespace Shared.Connection
             Vendor vendor = _vendor;
             ConnectInfo info = new ConnectInfoHelper().PopulateConnectInfo(SelectedProtocol, vendor, _device);
             _dataStore = new DataStoreMgr();
-            DecoderMgrBase decoder = SelectedProtocol == ConnectionKey.J1708
-                ? new J1708DecoderMgr(ConnectionKey.J1708)
+            DecoderMgrBase decoder = SelectedProtocol == ConnectionKey.J1708 || SelectedProtocol == ConnectionKey.PLC
+                ? new J1708DecoderMgr(SelectedProtocol)
                 : new J1939DecoderMgr(SelectedProtocol);
             ConnectionMgr.Initialize(_dataStore, decoder);
 
