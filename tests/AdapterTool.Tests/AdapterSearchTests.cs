@@ -60,6 +60,9 @@ public class AdapterSearchTests
         using var diagnostics = new DiagnosticsWindow();
         var finder = new DeviceFinder(288, "DLA3-", "DLA332", new FavoritesManager(Path.GetFullPath("Favorites.ini")));
 
+        // A USB watcher that an earlier search started reports the plug-in at its next 2 s poll;
+        // the plug-in comes before the search, so that it does not land between the two searches.
+        Thread.Sleep(2500);
         var adapters = await finder.FindThread(rp1210);
 
         var usb = adapters.Single(a => a.OnlineStatus == OnlineStatus.Usb);
