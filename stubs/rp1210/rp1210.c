@@ -16,6 +16,9 @@
  *     channels 2                    J1939 channels (default 1); a J1939
  *                                   connect string may name "Channel=N"
  *                                   up to it.  Every channel sees this bus
+ *     autobaud 1500                 ms a J1939 client takes to detect the
+ *                                   bus speed (default 0); until then its
+ *                                   speed reads as all NULs
  *     ecu 0                         J1939 source address
  *     name 0123456789ABCDEF         address-claim NAME (8 bytes, hex)
  *     comp MAKE*MODEL*SERIAL*       component id
@@ -105,6 +108,7 @@ typedef struct {
     uint32_t rx_count;
     uint32_t tx_count;
     uint64_t last_broadcast;
+    uint64_t connected_at;
     qmsg_t *queue[MAX_QUEUE];
     int q_head;     /* index of oldest */
     int q_count;
@@ -168,6 +172,7 @@ static int g_load_set;
 static int g_devices[MAX_DEVICES];
 static int g_num_devices;
 static int g_channels;
+static int g_autobaud_ms;
 static node_t g_ecus[MAX_ECUS];
 static int g_num_ecus;
 static node_t g_mids[MAX_MIDS];
@@ -297,6 +302,7 @@ static int load_bus(void)
 
     g_num_devices = 0;
     g_channels = 1;
+    g_autobaud_ms = 0;
     g_num_ecus = 0;
     g_num_mids = 0;
     memset(&g_adapter, 0, sizeof g_adapter);
@@ -349,6 +355,8 @@ static int load_bus(void)
                 g_devices[g_num_devices++] = (int)strtol(val, NULL, 0);
         } else if (!strcasecmp(key, "channels")) {
             g_channels = (int)strtol(val, NULL, 0);
+        } else if (!strcasecmp(key, "autobaud")) {
+            g_autobaud_ms = (int)strtol(val, NULL, 0);
         } else if (!strcasecmp(key, "ecu")) {
             block = B_ECU;
             cur = NULL;
@@ -633,6 +641,7 @@ EXPORT int16_t RP1210_ClientConnect(void *hwnd, int16_t nDeviceID,
         c->rx_count = 0;
         c->tx_count = 0;
         c->last_broadcast = now_ms();
+        c->connected_at = c->last_broadcast;
         ret = (int16_t)(i + 1);
         break;
     }
@@ -799,8 +808,8 @@ EXPORT int16_t RP1210_SendCommand(int16_t nCommandNumber, int16_t nClientID,
                 c->echo = buf[0] ? 1 : 0;
             break;
         case 45:    /* GetProtocolConnectionSpeed */
-            ret = put_speed(buf, nMessageSize,
-                            c->proto == PROTO_J1939 ? "250000" : "9600");
+            ret = put_speed(buf, nMessageSize, c->proto != PROTO_J1939 ? "9600"
+                            : now_ms() - c->connected_at < (uint64_t)g_autobaud_ms ? "" : "250000");
             break;
         default:
             ret = ERR_COMMAND_NOT_SUPPORTED;

@@ -44,6 +44,16 @@ public class InstalledAdapterTests
         // Device 7 is not one of the vendor's devices.
         Assert.Equal(new[] { 1 }, j1708.Devices.Select(d => d.DeviceID));
         Assert.Throws<FileNotFoundException>(() => new Vendor("NOINI32"));
+        // Equal protocols of two reads are one protocol.
+        Assert.Single(new HashSet<ProtocolInfo> { j1939, new Vendor("OTHER32").Protocols[0] });
+
+        // Lists written with a space after each comma.
+        string path = TestBench.WriteVendorIni("SPACED32");
+        File.WriteAllText(path, File.ReadAllText(path).Replace("Devices=100,1", "Devices=100, 1")
+            .Replace("Protocols=1,2,3", "Protocols=1, 2, 3"));
+        var spaced = new Vendor("SPACED32");
+        Assert.Equal("USB Link", spaced.Devices[0].Name);
+        Assert.Equal(new[] { "J1939", "J1708", "PLC" }, spaced.Protocols.Select(p => p.ProtocolString));
     }
 
     [Fact]

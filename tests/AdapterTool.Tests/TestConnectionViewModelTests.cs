@@ -119,6 +119,13 @@ public class TestConnectionViewModelTests
         Assert.False(_connection.IsConnected);
         Assert.Empty(_connectedEvents);
         Assert.Null(ConnectionMgr.Connection);
+
+        // A channel that the device does not have opens nothing, and says so.
+        var vendor = new Vendor("BUS32");
+        ConnectionMgr.Initialize(new DataStoreMgr(), new Service.Decoding.J1939.J1939DecoderMgr(ConnectionKey.J1939_Chan2));
+        var noDevice = ConnectionMgr.OpenConnection(new ConnectInfoHelper().PopulateConnectInfo(ConnectionKey.J1939_Chan2, vendor, vendor.Devices[0]));
+        Assert.Equal(ConnectionErrorDetails.RootCause.Unknown, noDevice?.Reason);
+        Assert.Null(ConnectionMgr.Connection);
     }
 
     [Fact]

@@ -151,8 +151,9 @@ namespace Service.Data
             if (conn == null)
                 return;
 
-            if (Connection != null) {
-                if ((!Connection.HasData ()) && (OnNoData != null && !_amClosing)) {
+            var connection = Connection;
+            if (connection != null) {
+                if ((!connection.HasData ()) && (OnNoData != null && !_amClosing)) {
                     lock (_lastOnNoDataSync) {
                         _lastOnNoData = DateTime.Now;
                     }
@@ -251,8 +252,8 @@ namespace Service.Data
                 _lastError = new ConnectionErrorDetails (ex);
             }
 
-            // Connected only reflects the closing flag, so an error recorded during opening is
-            // still returned below.
+            // Connected needs an open connection that is not closing; an error recorded during
+            // opening is still returned below.
             if (!Connected) {
                 if (_lastError == null)
                     return new ConnectionErrorDetails (ConnectionErrorDetails.RootCause.Unknown);
@@ -262,9 +263,11 @@ namespace Service.Data
                 if (_lastError != null)
                     return _lastError;
 
-                // success
-                PostConnectionOperations ();
-                return null;
+                // success, unless receiving cannot start
+                _lastError = PostConnectionOperations ();
+                if (_lastError != null)
+                    CloseConnection ();
+                return _lastError;
             }
         }
 
@@ -276,7 +279,7 @@ namespace Service.Data
                 bool fHasValidConnections = false;
 
                 try {
-                    if (!_amClosing) // no or forlorn connection
+                    if (!_amClosing && Connection != null) // no or forlorn connection
                         fHasValidConnections = true;
                 } catch (Exception ex) {
                     Trace.Write (ex);
@@ -399,12 +402,13 @@ namespace Service.Data
             }
         }
 
-        private static void PostConnectionOperations ()
+        private static ConnectionErrorDetails PostConnectionOperations ()
         {
             // set up receiving the message (the packet subscribers will stay around for a while)
             RP1210Connection conn = Connection as RP1210Connection;
-            if (conn != null)
-                StartupSingleConnection (conn);
+            ConnectionErrorDetails error = conn != null ? StartupSingleConnection (conn) : null;
+            if (error != null)
+                return error;
 
             
             Trace.WriteLine ("ConnectionMgr : PostConnectionOperations - Connections Created");
@@ -415,6 +419,7 @@ namespace Service.Data
             });
             _readInitialDataTask.Start ();
             Trace.WriteLine ("ConnectionMgr : PostConnectionOperations - Read Inital Data task Created");
+            return null;
         }
 
 

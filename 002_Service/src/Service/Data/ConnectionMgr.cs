@@ -61,9 +61,8 @@ namespace Service.Data
 
         public void Dispose()
         {
-            int wasDisposed = _isDisposed;
             // Only the call that sees 0 runs Dispose(true); later calls do nothing.
-            Interlocked.CompareExchange(ref _isDisposed, DisposedFlag, wasDisposed);
+            int wasDisposed = Interlocked.CompareExchange(ref _isDisposed, DisposedFlag, 0);
             if (wasDisposed == 0) {
                 Dispose(true);
                 GC.SuppressFinalize(this);

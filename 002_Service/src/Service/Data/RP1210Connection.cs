@@ -161,10 +161,13 @@ namespace Service.Data
         /// <param name="bDisposeManagedObjectsAlso"></param>
         protected override void Dispose(bool bDisposeManagedObjectsAlso)
         {
-            // The shutdown event is disposed and nulled, which makes the reader loop condition
-            // false. Disconnect runs before Dispose so the driver client is released.
+            // The reader is stopped first, so it never uses the event or the driver after they
+            // are released. Disconnect runs before Dispose so the driver client is released.
             if (bDisposeManagedObjectsAlso)
             {
+                _readShutdown?.Set();
+                _readThread?.Join();
+                _readThread = null;
                 _readShutdown?.Dispose();
                 _readShutdown = null;
 
@@ -358,11 +361,12 @@ namespace Service.Data
                                 if (connSpeedStr == "0")
                                 {
                                     // Autodetect may still be settling, so it retries up to 5 more
-                                    // times with no delay between tries. A driver error, or still
-                                    // "0" afterward, fails the Open.
+                                    // times, a second apart. A driver error, or still "0"
+                                    // afterward, fails the Open.
                                     int retryCount = 0;
                                     do
                                     {
+                                        Thread.Sleep(1000);
                                         bytes = new byte[17];
                                         ret = rp1210.SendCommand(RP1210SendCommands.GetProtocolConnectionSpeed, ref bytes, (short)bytes.Length);
                                         if (ret != (short)RP1210ErrorCodes.NoErrors)

@@ -13,15 +13,14 @@ namespace Pelroria.RP1210.Communication
         #region nuln2
 
         /// <summary>
-        /// No EntryPoint is given, so the runtime looks up an export whose name is exactly the C#
-        /// method name, including the library prefix. Renaming any of these methods breaks the
-        /// lookup, which shows up only as an EntryPointNotFoundException on the first call.
+        /// EntryPoint names the library's own RP1210 export, without the prefix that keeps the C#
+        /// method names apart.
         /// </summary>
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_ClientConnect")]
         internal static extern short nuln2r32_RP1210_ClientConnect(
             int client, short deviceId, string protocol, int transmitBufferSize, int receiveBufferSize, short isAppPacketizing);
 
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_ClientDisconnect")]
         internal static extern short nuln2r32_RP1210_ClientDisconnect(short clientId);
 
         /// <summary>
@@ -29,14 +28,14 @@ namespace Pelroria.RP1210.Communication
         /// caller before the call. Its length is not passed, so the array must be large enough for
         /// whatever text the driver writes.
         /// </summary>
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_GetErrorMsg")]
         internal static extern short nuln2r32_RP1210_GetErrorMsg(short errorCode, byte[] description);
 
         /// <summary>
         /// infoSize is the byte count the driver may write into clientInfo, so it must not exceed
         /// clientInfo.Length.
         /// </summary>
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_GetHardwareStatus")]
         internal static extern short nuln2r32_RP1210_GetHardwareStatus(
             short clientId, byte[] clientInfo, short infoSize, short blockOnRequest);
 
@@ -45,11 +44,11 @@ namespace Pelroria.RP1210.Communication
         /// native side writes into that buffer, and the marshaler copies only up to the capacity
         /// back. Strings marshal as ANSI because no CharSet is given.
         /// </summary>
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_ReadDetailedVersion")]
         internal static extern short nuln2r32_RP1210_ReadDetailedVersion(
             short clientId, StringBuilder fpchApiVersionInfo, StringBuilder fpchDllVersionInfo, StringBuilder fpchFirmwareVersionInfo);
 
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_ReadMessage")]
         internal static extern short nuln2r32_RP1210_ReadMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] buffer, short bufferSize, short blockOnRead);
 
@@ -57,26 +56,26 @@ namespace Pelroria.RP1210.Communication
         /// Unlike the other calls, this one returns nothing. A failure cannot be seen from the
         /// return value, only from the builders left empty.
         /// </summary>
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_ReadVersion")]
         internal static extern void nuln2r32_RP1210_ReadVersion(
             StringBuilder dllMajor, StringBuilder dllMinor, StringBuilder apiMajor, StringBuilder apiMinor);
 
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_SendCommand")]
         internal static extern short nuln2r32_RP1210_SendCommand(
             short commandNumber, short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] clientCommand, short messageSize);
 
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_SendMessage")]
         internal static extern short nuln2r32_RP1210_SendMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] message, short messageLength, short notify, short block);
 
-        [DllImport("nuln2r32")]
+        [DllImport("nuln2r32", EntryPoint = "RP1210_Ioctl")]
         internal static extern short nuln2r32_RP1210_Ioctl(
             short clientId, uint ioctlId, System.IntPtr input, System.IntPtr output);
 
         /// <summary>
         /// EntryPoint overrides the method name, so this and the four other data-path declarations
-        /// below all bind to the same export, NexiqSetDataPath, each in its own library. Renaming
-        /// the C# method is harmless here, unlike the other declarations.
+        /// below all bind to the same export, NexiqSetDataPath, each in its own library, as the
+        /// other declarations bind to their RP1210 exports.
         /// </summary>
         [DllImport("nuln2r32", EntryPoint = "NexiqSetDataPath")]
         internal static extern void nuln2r32_NexiqSetDataPath(string path);
@@ -90,41 +89,41 @@ namespace Pelroria.RP1210.Communication
         /// region's parameter types must be mirrored in every region, because the native exports
         /// share one layout.
         /// </summary>
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_ClientConnect")]
         internal static extern short nuln3r32_RP1210_ClientConnect(
             int client, short deviceId, string protocol, int transmitBufferSize, int receiveBufferSize, short isAppPacketizing);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_ClientDisconnect")]
         internal static extern short nuln3r32_RP1210_ClientDisconnect(short clientId);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_GetErrorMsg")]
         internal static extern short nuln3r32_RP1210_GetErrorMsg(short errorCode, byte[] description);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_GetHardwareStatus")]
         internal static extern short nuln3r32_RP1210_GetHardwareStatus(
             short clientId, byte[] clientInfo, short infoSize, short blockOnRequest);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_ReadDetailedVersion")]
         internal static extern short nuln3r32_RP1210_ReadDetailedVersion(
             short clientId, StringBuilder fpchApiVersionInfo, StringBuilder fpchDllVersionInfo, StringBuilder fpchFirmwareVersionInfo);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_ReadMessage")]
         internal static extern short nuln3r32_RP1210_ReadMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] buffer, short bufferSize, short blockOnRead);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_ReadVersion")]
         internal static extern void nuln3r32_RP1210_ReadVersion(
             StringBuilder dllMajor, StringBuilder dllMinor, StringBuilder apiMajor, StringBuilder apiMinor);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_SendCommand")]
         internal static extern short nuln3r32_RP1210_SendCommand(
             short commandNumber, short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] clientCommand, short messageSize);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_SendMessage")]
         internal static extern short nuln3r32_RP1210_SendMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] message, short messageLength, short notify, short block);
 
-        [DllImport("nuln3r32")]
+        [DllImport("nuln3r32", EntryPoint = "RP1210_Ioctl")]
         internal static extern short nuln3r32_RP1210_Ioctl(
             short clientId, uint ioctlId, System.IntPtr input, System.IntPtr output);
 
@@ -135,41 +134,41 @@ namespace Pelroria.RP1210.Communication
 
         #region nblr
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_ClientConnect")]
         internal static extern short nblr32_RP1210_ClientConnect(
             int client, short deviceId, string protocol, int transmitBufferSize, int receiveBufferSize, short isAppPacketizing);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_ClientDisconnect")]
         internal static extern short nblr32_RP1210_ClientDisconnect(short clientId);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_GetErrorMsg")]
         internal static extern short nblr32_RP1210_GetErrorMsg(short errorCode, byte[] description);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_GetHardwareStatus")]
         internal static extern short nblr32_RP1210_GetHardwareStatus(
             short clientId, byte[] clientInfo, short infoSize, short blockOnRequest);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_ReadDetailedVersion")]
         internal static extern short nblr32_RP1210_ReadDetailedVersion(
             short clientId, StringBuilder fpchApiVersionInfo, StringBuilder fpchDllVersionInfo, StringBuilder fpchFirmwareVersionInfo);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_ReadMessage")]
         internal static extern short nblr32_RP1210_ReadMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] buffer, short bufferSize, short blockOnRead);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_ReadVersion")]
         internal static extern void nblr32_RP1210_ReadVersion(
             StringBuilder dllMajor, StringBuilder dllMinor, StringBuilder apiMajor, StringBuilder apiMinor);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_SendCommand")]
         internal static extern short nblr32_RP1210_SendCommand(
             short commandNumber, short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] clientCommand, short messageSize);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_SendMessage")]
         internal static extern short nblr32_RP1210_SendMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] message, short messageLength, short notify, short block);
 
-        [DllImport("nblr32")]
+        [DllImport("nblr32", EntryPoint = "RP1210_Ioctl")]
         internal static extern short nblr32_RP1210_Ioctl(
             short clientId, uint ioctlId, System.IntPtr input, System.IntPtr output);
 
@@ -180,41 +179,41 @@ namespace Pelroria.RP1210.Communication
 
         #region nbl2
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_ClientConnect")]
         internal static extern short nbl2r32_RP1210_ClientConnect(
             int client, short deviceId, string protocol, int transmitBufferSize, int receiveBufferSize, short isAppPacketizing);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_ClientDisconnect")]
         internal static extern short nbl2r32_RP1210_ClientDisconnect(short clientId);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_GetErrorMsg")]
         internal static extern short nbl2r32_RP1210_GetErrorMsg(short errorCode, byte[] description);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_GetHardwareStatus")]
         internal static extern short nbl2r32_RP1210_GetHardwareStatus(
             short clientId, byte[] clientInfo, short infoSize, short blockOnRequest);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_ReadDetailedVersion")]
         internal static extern short nbl2r32_RP1210_ReadDetailedVersion(
             short clientId, StringBuilder fpchApiVersionInfo, StringBuilder fpchDllVersionInfo, StringBuilder fpchFirmwareVersionInfo);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_ReadMessage")]
         internal static extern short nbl2r32_RP1210_ReadMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] buffer, short bufferSize, short blockOnRead);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_ReadVersion")]
         internal static extern void nbl2r32_RP1210_ReadVersion(
             StringBuilder dllMajor, StringBuilder dllMinor, StringBuilder apiMajor, StringBuilder apiMinor);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_SendCommand")]
         internal static extern short nbl2r32_RP1210_SendCommand(
             short commandNumber, short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] clientCommand, short messageSize);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_SendMessage")]
         internal static extern short nbl2r32_RP1210_SendMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] message, short messageLength, short notify, short block);
 
-        [DllImport("nbl2r32")]
+        [DllImport("nbl2r32", EntryPoint = "RP1210_Ioctl")]
         internal static extern short nbl2r32_RP1210_Ioctl(
             short clientId, uint ioctlId, System.IntPtr input, System.IntPtr output);
 
@@ -225,41 +224,41 @@ namespace Pelroria.RP1210.Communication
 
         #region cil7
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_ClientConnect")]
         internal static extern short cil7r32_RP1210_ClientConnect(
             int client, short deviceId, string protocol, int transmitBufferSize, int receiveBufferSize, short isAppPacketizing);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_ClientDisconnect")]
         internal static extern short cil7r32_RP1210_ClientDisconnect(short clientId);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_GetErrorMsg")]
         internal static extern short cil7r32_RP1210_GetErrorMsg(short errorCode, byte[] description);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_GetHardwareStatus")]
         internal static extern short cil7r32_RP1210_GetHardwareStatus(
             short clientId, byte[] clientInfo, short infoSize, short blockOnRequest);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_ReadDetailedVersion")]
         internal static extern short cil7r32_RP1210_ReadDetailedVersion(
             short clientId, StringBuilder fpchApiVersionInfo, StringBuilder fpchDllVersionInfo, StringBuilder fpchFirmwareVersionInfo);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_ReadMessage")]
         internal static extern short cil7r32_RP1210_ReadMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] buffer, short bufferSize, short blockOnRead);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_ReadVersion")]
         internal static extern void cil7r32_RP1210_ReadVersion(
             StringBuilder dllMajor, StringBuilder dllMinor, StringBuilder apiMajor, StringBuilder apiMinor);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_SendCommand")]
         internal static extern short cil7r32_RP1210_SendCommand(
             short commandNumber, short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] clientCommand, short messageSize);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_SendMessage")]
         internal static extern short cil7r32_RP1210_SendMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] message, short messageLength, short notify, short block);
 
-        [DllImport("cil7r32")]
+        [DllImport("cil7r32", EntryPoint = "RP1210_Ioctl")]
         internal static extern short cil7r32_RP1210_Ioctl(
             short clientId, uint ioctlId, System.IntPtr input, System.IntPtr output);
 
@@ -270,41 +269,41 @@ namespace Pelroria.RP1210.Communication
 
         #region cimr
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_ClientConnect")]
         internal static extern short cimr32_RP1210_ClientConnect(
             int client, short deviceId, string protocol, int transmitBufferSize, int receiveBufferSize, short isAppPacketizing);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_ClientDisconnect")]
         internal static extern short cimr32_RP1210_ClientDisconnect(short clientId);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_GetErrorMsg")]
         internal static extern short cimr32_RP1210_GetErrorMsg(short errorCode, byte[] description);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_GetHardwareStatus")]
         internal static extern short cimr32_RP1210_GetHardwareStatus(
             short clientId, byte[] clientInfo, short infoSize, short blockOnRequest);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_ReadDetailedVersion")]
         internal static extern short cimr32_RP1210_ReadDetailedVersion(
             short clientId, StringBuilder fpchApiVersionInfo, StringBuilder fpchDllVersionInfo, StringBuilder fpchFirmwareVersionInfo);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_ReadMessage")]
         internal static extern short cimr32_RP1210_ReadMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] buffer, short bufferSize, short blockOnRead);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_ReadVersion")]
         internal static extern void cimr32_RP1210_ReadVersion(
             StringBuilder dllMajor, StringBuilder dllMinor, StringBuilder apiMajor, StringBuilder apiMinor);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_SendCommand")]
         internal static extern short cimr32_RP1210_SendCommand(
             short commandNumber, short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] clientCommand, short messageSize);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_SendMessage")]
         internal static extern short cimr32_RP1210_SendMessage(
             short clientId, [In, MarshalAs(UnmanagedType.LPArray)] byte[] message, short messageLength, short notify, short block);
 
-        [DllImport("cimr32")]
+        [DllImport("cimr32", EntryPoint = "RP1210_Ioctl")]
         internal static extern short cimr32_RP1210_Ioctl(
             short clientId, uint ioctlId, System.IntPtr input, System.IntPtr output);
 

@@ -89,9 +89,8 @@ namespace Pelroria.RP1210.Communication
 
         public override int GetHashCode()
         {
-            // The hash is reference-based while Equals is value-based, so two equal instances can
-            // hash differently and will not be found as duplicates in a dictionary or hash set.
-            return base.GetHashCode();
+            // The hash follows Equals, so two instances with the same protocol string hash alike.
+            return ProtocolString.GetHashCode();
         }
     }
 }

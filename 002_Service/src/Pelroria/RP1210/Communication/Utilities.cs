@@ -83,10 +83,9 @@ namespace Pelroria.RP1210.Communication
 
         public static string ByteArrayToString(byte[] ba, int start, int count)
         {
-            // The loop bound is compared with the index itself, so it stops at index count rather
-            // than at start plus count.
+            // The loop stops at start plus count, so count bytes from start are formatted.
             var sb = new StringBuilder(ba.Length * 3);
-            for (int i = start; i < count; i++)
+            for (int i = start; i < start + count; i++)
             {
                 sb.AppendFormat("{0:X2} ", ba[i]);
             }

@@ -120,9 +120,9 @@ namespace Pelroria.RP1210.Communication
             {
                 if (!strDeviceID.Trim().Equals(string.Empty))
                 {
-                    // The section name uses the untrimmed entry, so "1, 2" looks up
-                    // "DeviceInformation 2" with a space.
-                    string strSection = "DeviceInformation" + strDeviceID;
+                    // The section name uses the trimmed entry, so "1, 2" looks up
+                    // "DeviceInformation2".
+                    string strSection = "DeviceInformation" + strDeviceID.Trim();
 
                     int deviceID = IniFileHelper.GetSettingInt(iFile, strSection, "DeviceID");
                     var deviceName = IniFileHelper.GetSetting(iFile, strSection, "DeviceName").Trim();
@@ -171,7 +171,7 @@ namespace Pelroria.RP1210.Communication
             {
                 if (!strProtocolName.Trim().Equals(string.Empty))
                 {
-                    string strSection = "ProtocolInformation" + strProtocolName;
+                    string strSection = "ProtocolInformation" + strProtocolName.Trim();
                     string strProtocolDescription = IniFileHelper.GetSetting(iFile, strSection, "ProtocolDescription").Trim();
                     string strProtocolString = IniFileHelper.GetSetting(iFile, strSection, "ProtocolString").Trim();
                     string strProtocolParams = IniFileHelper.GetSetting(iFile, strSection, "ProtocolParams").Trim();
@@ -216,9 +216,9 @@ namespace Pelroria.RP1210.Communication
 
                     foreach (string s in vecSpeed)
                     {
-                        // The match is case sensitive and untrimmed, so " Auto" after a comma is
-                        // not detected; the raw list, Auto included, is still passed on.
-                        if (s.Equals("Auto"))
+                        // The match is trimmed and ignores case, so " AUTO" after a comma is
+                        // detected; the raw list, Auto included, is still passed on.
+                        if (s.Trim().Equals("Auto", StringComparison.OrdinalIgnoreCase))
                         {
                             blnSpeedAuto = true;
                         }

@@ -32,7 +32,7 @@ namespace Service.Decoding.J1708
 
 			// Byte 4 equal to 0x0a or 0x0b is not decoded as vehicle data; it is replaced by a
 			// fixed seven-byte message instead.
-			if ((buff[4] != 0x0a) && (buff[4] != 0x0b))
+			if (buff.Length < _minMsgLen || ((buff[4] != 0x0a) && (buff[4] != 0x0b)))
 			{
 				// Buffers shorter than _minMsgLen (6 bytes) are logged with their leading
 				// four-byte big-endian value and dropped; callers must handle a null return.
@@ -122,8 +122,8 @@ namespace Service.Decoding.J1708
             // actually 192 Multi-Packet PID -- need to start assembling these msgs
             if (j1587msg.PID == 192)
             {
-                // Incomplete or invalid sections end processing here; only a completed message
-                // falls through to be parsed.
+                // Every section ends processing here; a completed message is handed off and
+                // parsed there, once.
                 if (_PID192Collection.InsertSection(ref j1587msg) == PID192Status.PID192_COMPLETE)
                 {
                     // have to create new msg first cause buffer has been reallocated in _PID192Collection -- put it on the queue so
@@ -134,8 +134,7 @@ namespace Service.Decoding.J1708
                     _PID192Collection.GetCompletedMessage(ref j1587msg);
                     HandoffMessageForDecoding(j1587msg);
                 }
-                else
-                    return;
+                return;
             }
 
             int nOffset = 0;
@@ -209,8 +208,11 @@ namespace Service.Decoding.J1708
                         nOffset++;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // An element that fails ends this message, so it is not retried for ever.
+                    Trace.WriteLine(ex);
+                    break;
                 }
             }
         }

@@ -47,9 +47,12 @@ namespace Service.Decoding.J1708
                             if (message.CurrentSection + 1 != section || message.TotalSections != totalSection)
                             {
                                 // invalid section insert -- we are expecting maybe section 2 but got 1,3.... clean it up
-                                // this is a simple out here.... will not allow for multiple section identical
+                                // this is a simple out here.... will not allow for multiple section identical;
+                                // a section 0 restarts the message below
                                 List.RemoveAt(i);
-                                return PID192Status.PID192_INVALID;
+                                if (section != 0)
+                                    return PID192Status.PID192_INVALID;
+                                break;
                             }
 
                             // just double check we are doing array copies correctly
@@ -76,7 +79,7 @@ namespace Service.Decoding.J1708
 
 
                     // Section 0 starts a new message. It is handled after the loop, so a repeated
-                    // section 0 is added as another entry.
+                    // section 0 replaces the entry still collecting.
                     if (section == 0 && totalSection >= 1)
                     {
                         PID192Message pm = new PID192Message();
@@ -93,7 +96,7 @@ namespace Service.Decoding.J1708
 
                             pm.CurrentSection = section;
                             pm.TotalSections = totalSection;
-                            pm.Status = PID192Status.PID192_NEED_MORE_SECTIONS;
+                            status = pm.Status = PID192Status.PID192_NEED_MORE_SECTIONS;
                             pm.MID = msg.MID; // always set MID
                             pm.PID = pidMulti;
 

@@ -38,20 +38,20 @@ namespace Service.Decoding.J1708
                 return string.Empty; // Don't Get Vin
             }
 
-            // Reads from just after the length byte to the end of the buffer or the first zero
-            // byte; the length byte is not used as a limit.
-            for (int i = dataOffset + 1; i < msg.Message.Length; i++)
+            // Reads the length byte's count of bytes after it, up to the end of the buffer, the
+            // first zero byte or the '*' that ends the first VIN.
+            for (int i = dataOffset + 1; i < msg.Message.Length && i <= dataOffset + msg.Message[dataOffset]; i++)
             {
                 char c = (char)msg.Message[i];
 
-                if (c == 0x00) 
+                if (c == 0x00 || c == '*')
                     break;
 
-                // Only letters and digits are kept, so '*' separators vanish and two VINs would
-                // run together.
+                // Only letters and digits are kept.
                 if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || Char.IsDigit(c))
                 {
                     // Need to interpret all I's as 1's and all O's and Q's as 0's
+                    c = Char.ToUpperInvariant(c);
                     if (c == 'I')
                         c = '1';
                     else if (c == 'O' || c == 'Q')

@@ -34,6 +34,7 @@ namespace Service.Decoding.J1939
 
                 if ( (ascii >= 'A' && ascii <= 'Z') || (ascii >= 'a' && ascii <= 'z') || char.IsDigit( ascii ) )
                 {
+                    ascii = char.ToUpperInvariant( ascii );
                     if(RESERVED_CHARS.Contains(ascii) )
                     {
                         if ( ascii == 'I' )
