@@ -178,6 +178,11 @@ namespace SharedUI.Views
                         MessageBoxIcon.Error);
                 }
             }
+            catch (Exception ex)
+            {
+                // Reading the adapter failed, e.g. it was disconnected.
+                MessageBox.Show(ex.Message, Service.Properties.Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             finally
             {
                 Cursor = Cursors.Default;

@@ -78,10 +78,12 @@ namespace SharedUI.Views
 
         private async void gridConnect_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // If we are connected, let's disconnect when the view is not shown
+            // If we are connected, let's disconnect when the view is not shown, and stop the
+            // refresh until the next connect
             if (DeviceConnectionViewModel.IsConnected)
             {
                 await DeviceConnectionViewModel.DisconnectAsync();
+                Cleanup();
             }
         }
 
