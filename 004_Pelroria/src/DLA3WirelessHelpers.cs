@@ -160,17 +160,22 @@ public static class DLA3WirelessHelpers
         {
             lock (_wirelessDeviceAccess)
             {
-                Connect(rp1210, WEB_CONFIG_DEVICEID, WEB_CONFIG_PROTOCOL_STR);
-
-                using (var commandRequest = new MemoryStream())
+                try
                 {
-                    // Serialises the same 350-byte layout that WirelessSettingsFromSendCommand
-                    // parses.
-                    WirelessSettingsToSendCommand(settings, commandRequest);
-                    SetConfigurationImpl(rp1210, commandRequest.ToArray());
-                }
+                    Connect(rp1210, WEB_CONFIG_DEVICEID, WEB_CONFIG_PROTOCOL_STR);
 
-                Disconnect(rp1210);
+                    using (var commandRequest = new MemoryStream())
+                    {
+                        // Serialises the same 350-byte layout that WirelessSettingsFromSendCommand
+                        // parses.
+                        WirelessSettingsToSendCommand(settings, commandRequest);
+                        SetConfigurationImpl(rp1210, commandRequest.ToArray());
+                    }
+                }
+                finally
+                {
+                    Disconnect(rp1210);
+                }
             }
         });
     }

@@ -254,11 +254,9 @@ namespace Pelroria
                         buf.AppendLine($"  DNS Enabled ............................. : {ipprops.IsDnsEnabled}");
                         buf.AppendLine($"  Dynamically Configured DNS .............. : {ipprops.IsDynamicDnsEnabled}");
 
-                        // This gate requires both the major version to be at least 5 and the minor
-                        // version to be at least 1.
+                        // This gate requires version 5.1 or later.
                         if ((Environment.OSVersion.Platform == PlatformID.Win32NT) &&
-                            (Environment.OSVersion.Version.Major >= 5) &&
-                            (Environment.OSVersion.Version.Minor >= 1))
+                            (Environment.OSVersion.Version >= new Version(5, 1)))
                         {
                             buf.AppendLine($"  Receive Only ............................ : {nic.IsReceiveOnly}");
                             buf.AppendLine($"  Multicast ............................... : {nic.SupportsMulticast}");
@@ -639,9 +637,9 @@ namespace Pelroria
                 }
                 foreach (string sss in favoriteList)
                 {
-                    // IPAddress.Parse throws on a malformed favourite. The catch below then ends
-                    // the whole loop, and the devices found so far are kept.
-                    discoveredList.AddRange(DiscoverDevices(nic, IPAddress.Parse(sss)));
+                    // A malformed favourite is skipped, and the others are still searched.
+                    if (IPAddress.TryParse(sss, out IPAddress favorite))
+                        discoveredList.AddRange(DiscoverDevices(nic, favorite));
                 }
 
             }

@@ -3,8 +3,9 @@ namespace Pelroria;
 internal static class StreamHelper
 {
     /// <summary>
-    /// Always consumes count bytes and maps each byte to one char. Returns the text before the
-    /// first zero byte, or all count chars when there is none.
+    /// Always consumes count bytes and maps each byte to one char; the end of the stream reads as
+    /// a zero byte. Returns the text before the first zero byte, or all count chars when there is
+    /// none.
     /// </summary>
     public static string ReadString(this Stream stream, Int32 count)
     {
@@ -13,7 +14,7 @@ internal static class StreamHelper
         int i;
         for (i = 0; i < count; i++)
         {
-            buf[i] = (char)stream.ReadByte();
+            buf[i] = (char)Math.Max(stream.ReadByte(), 0);
             if ((0 == buf[i]) && (-1 == lastNull))
                 lastNull = i;
         }

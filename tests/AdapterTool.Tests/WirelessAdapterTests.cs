@@ -55,6 +55,10 @@ public class WirelessAdapterTests
         Assert.True(defaults.StationEnableDhcp);
         Assert.True(defaults.IsWifi);
         Assert.False(rp1210.IsConnected);
+
+        // Settings that fail to serialise (no key) still close the wireless client.
+        await Assert.ThrowsAsync<NullReferenceException>(() => DLA3WirelessHelpers.SetConfigurationAsync(rp1210, new WirelessSettings()));
+        Assert.False(rp1210.IsConnected);
     }
 
     [Fact]

@@ -26,7 +26,7 @@ public class NetworkAdapterInfo
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return HardwareAddress.GetHashCode();
     }
 
     public override string ToString()
