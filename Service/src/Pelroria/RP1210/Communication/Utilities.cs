@@ -146,7 +146,7 @@ namespace Pelroria.RP1210.Communication
             {
                 if (filter[i] != null)
                 {
-                    if ((int?)filter[i] != (int?)message[i])
+                    if (filter[i] != message[i])
                     {
                         return false;
                     }
@@ -174,7 +174,7 @@ namespace Pelroria.RP1210.Communication
                 // nulls passes every filter of equal or shorter length.
                 if (filter[i] != null && message[i] != null)
                 {
-                    if ((int?)filter[i] != (int?)message[i])
+                    if (filter[i] != message[i])
                     {
                         return false;
                     }
