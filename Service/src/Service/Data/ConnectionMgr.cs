@@ -37,10 +37,10 @@ namespace Service.Data
         /// <summary>
         /// Capture an error with a known reason.
         /// </summary>
-        /// <param name="r"></param>
-        public ConnectionErrorDetails(RootCause r)
+        /// <param name="reason"></param>
+        public ConnectionErrorDetails(RootCause reason)
         {
-            Reason = r;
+            Reason = reason;
 
             InnerException = null;
             Rp1210ErrorNo = null;
@@ -342,15 +342,15 @@ namespace Service.Data
         /// <returns></returns>
         private static bool TryOpenConnection (DeviceInfo device)
         {
-            ConnectionErrorDetails ex = OpenConnection (device);
+            ConnectionErrorDetails error = OpenConnection (device);
 
-            if (ex != null) {
-                Trace.WriteLine (string.Format ("Connection Failed for: {0} -> {1}", _decoder.ConnKey, ex));
-                _lastError = ex;
+            if (error != null) {
+                Trace.WriteLine (string.Format ("Connection Failed for: {0} -> {1}", _decoder.ConnKey, error));
+                _lastError = error;
 
                 // A failure's result is recorded in _lastError, and the return value is not used
                 // by the caller.
-                if (ex.Reason == ConnectionErrorDetails.RootCause.Rp1210ErrorCode)
+                if (error.Reason == ConnectionErrorDetails.RootCause.Rp1210ErrorCode)
                     return false;
             }
 
@@ -385,12 +385,12 @@ namespace Service.Data
                 conn.Decoder = _decoder;
 
                 // Connection Validation Phase
-                ConnectionErrorDetails ex = conn.Open ();
-                if (ex != null) {
+                ConnectionErrorDetails error = conn.Open ();
+                if (error != null) {
                     // A connection that fails to open is disposed and never published in
                     // Connection.
                     conn.Dispose ();
-                    return ex;
+                    return error;
                 }
 
                 // The no-data handler is attached only after a successful open.
