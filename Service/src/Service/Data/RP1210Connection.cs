@@ -302,23 +302,23 @@ namespace Service.Data
 
                     // Byte 0 is the address to claim, bytes 1 to 8 hold DeviceControl with the
                     // least significant byte first, and byte 9 is 0.
-                    byte[] bytess = new byte[10] { (byte)Helpers.SA.MINE, (byte)DeviceControl, (byte)(DeviceControl >> 8), (byte)(DeviceControl >> 16), (byte)(DeviceControl >> 24), (byte)(DeviceControl >> 32),
+                    byte[] claimMsg = new byte[10] { (byte)Helpers.SA.MINE, (byte)DeviceControl, (byte)(DeviceControl >> 8), (byte)(DeviceControl >> 16), (byte)(DeviceControl >> 24), (byte)(DeviceControl >> 32),
                                                        (byte)(DeviceControl >> 40), (byte)(DeviceControl >> 48), (byte)(DeviceControl >> 56), 0x00 };
 
-                    Int16 ret2 = _rp1210.SendCommand(RP1210SendCommands.ProtectJ1939Address, ref bytess, (Int16)bytess.Length);
+                    Int16 claimRet = _rp1210.SendCommand(RP1210SendCommands.ProtectJ1939Address, ref claimMsg, (Int16)claimMsg.Length);
                     // Check for internal value to be set. This means we were unable to claim an address and potentially set the Internal address, not an error
-                    if (ret2 == 1)
+                    if (claimRet == 1)
                     {
                         Helpers.SA.MINE = 0xFA;
                         Helpers.HD_CAN_SOURCE.MINE = 0xFA;
-                        if (bytess != null)
+                        if (claimMsg != null)
                         {
-                            bytess[0] = (byte)Helpers.SA.MINE;
-                            ret2 = _rp1210.SendCommand(RP1210SendCommands.ProtectJ1939Address, ref bytess,
-                                                       (Int16)bytess.Length);
+                            claimMsg[0] = (byte)Helpers.SA.MINE;
+                            claimRet = _rp1210.SendCommand(RP1210SendCommands.ProtectJ1939Address, ref claimMsg,
+                                                       (Int16)claimMsg.Length);
                         }
                         // Check for an actual error
-                        if (ret2 != (short)RP1210ErrorCodes.NoErrors)
+                        if (claimRet != (short)RP1210ErrorCodes.NoErrors)
                         {
                             return new ConnectionErrorDetails(ConnectionErrorDetails.RootCause.Unknown);
                         }
@@ -346,10 +346,10 @@ namespace Service.Data
                                 // The driver returns the speed as NUL-padded ASCII, and the first
                                 // non-empty piece is the speed text. An all-NUL reply is treated
                                 // as "0", meaning not detected yet.
-                                string[] cAfterProtocol = connSpeedStr.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
-                                if (cAfterProtocol.Length > 0)
+                                string[] speedParts = connSpeedStr.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                                if (speedParts.Length > 0)
                                 {
-                                    connSpeedStr = cAfterProtocol[0];
+                                    connSpeedStr = speedParts[0];
                                 }
                                 else
                                 {
@@ -374,10 +374,10 @@ namespace Service.Data
                                             break;
                                         }
                                         if (bytes != null) connSpeedStr = Encoding.ASCII.GetString(bytes);
-                                        cAfterProtocol = connSpeedStr.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
-                                        if (cAfterProtocol.Length > 0)
+                                        speedParts = connSpeedStr.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                                        if (speedParts.Length > 0)
                                         {
-                                            connSpeedStr = cAfterProtocol[0];
+                                            connSpeedStr = speedParts[0];
                                         }
                                         else
                                         {
