@@ -175,8 +175,7 @@ namespace Service.Data
                 {
                     _rp1210.Disconnect();
 
-                    IDisposable toDispose = _rp1210;
-                    toDispose?.Dispose();
+                    _rp1210.Dispose();
 
                     _rp1210 = null;
                 }
@@ -211,8 +210,7 @@ namespace Service.Data
 
             lock (_lastMsgSync)
             {
-                DateTime now = DateTime.Now;
-                TimeSpan msSinceLastMsg = now.Subtract(_lastMsg);
+                TimeSpan msSinceLastMsg = DateTime.Now.Subtract(_lastMsg);
                 // Before StartReceive, _lastMsg is DateTime.MinValue, so this returns false.
                 return (msSinceLastMsg.TotalMilliseconds <= noDataTimeout);
             }
@@ -570,7 +568,6 @@ namespace Service.Data
         {
             // This polls with no delay while traffic arrives, waits 1 ms between empty reads, and
             // waits 300 ms once the no-data timeout has passed, so a quiet bus costs little CPU.
-            int rxWaitMs = NO_DATA_RX_WAIT_NORMAL_MS;
             // One buffer is reused for every read. Decode and the echo check at index 4 both read
             // it before the next ReadMessage overwrites it.
             byte[] recvBuffer = new byte[1800];
@@ -636,7 +633,7 @@ namespace Service.Data
 
                                 // NO-DATA shutdown
                                 // Don't waste CPU cycles listening for bytes that aren't there!
-                                millisecondsTimeout = rxWaitMs;
+                                millisecondsTimeout = NO_DATA_RX_WAIT_NORMAL_MS;
                                 // The event is raised again every 300 ms until data from the
                                 // vehicle comes back.
                                 continue;
