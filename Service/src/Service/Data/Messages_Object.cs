@@ -37,15 +37,13 @@ namespace Service.Data
             // A "0x" prefix means hex, so "0xFEEC" gives 65260; anything else is read as decimal.
             // Bad or out-of-range text throws FormatException or OverflowException, and a null
             // pidpgn throws when StartsWith is called on it.
-            string _pidpgn = pidpgn;
-            if (_pidpgn.StartsWith("0x"))
+            if (pidpgn.StartsWith("0x"))
             {
-                var tNum = _pidpgn.Remove(0, 2);
-                _pidPgn = Convert.ToInt32(tNum, 16);
+                _pidPgn = Convert.ToInt32(pidpgn.Remove(0, 2), 16);
             }
             else
             {
-                _pidPgn = Convert.ToInt32(_pidpgn);
+                _pidPgn = Convert.ToInt32(pidpgn);
             }
             _decoder = decoder;
         }
