@@ -62,7 +62,7 @@ namespace Service.Decoding.J1708
 
             // If Echo is on, then TimeStamp+Echo is 6 bytes: 4 bytes timestamp, first byte of echom, last byte of echo
             // The below is the same with echo on or off since the position of the next byte is different
-            uint index = 4u + EchoSize;
+            uint index = TIMESTAMP_SIZE + EchoSize;
             _MID = buffer[index++];
             _PID = buffer[index]; // May or may not be the PID
 

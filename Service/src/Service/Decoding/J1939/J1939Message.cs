@@ -74,7 +74,7 @@ namespace Service.Decoding.J1939
 
             // If Echo is on, then TimeStamp+Echo is 6 bytes: 4 bytes timestamp, first byte of echom, last byte of echo
             // The below is the same with echo on or off since the position of the next byte is different
-            uint index = 4u + EchoSize;
+            uint index = TIMESTAMP_SIZE + EchoSize;
             _pgn = buffer[index++];
             _pgn |= ( ( uint )buffer[index++] << 8 );
             _pgn |= ( ( uint )buffer[index++] << 16 );
