@@ -38,18 +38,18 @@ namespace Service.Decoding.J1708
 				// four-byte big-endian value and dropped; callers must handle a null return.
 				if (buff.Length < _minMsgLen)
 				{
-					var s = new System.Text.StringBuilder();
+					var sb = new System.Text.StringBuilder();
 					// The first four bytes are packed big-endian, so bytes 00 00 01 02 give 258.
-					uint tl = (uint) buff[0]<<24; 
-					tl |= (uint)buff[1]<<16; 
-					tl |= (uint)buff[2]<<8; 
-					tl |= (uint)buff[3]; 
-					s.AppendFormat("J1587/J1708 BAD MESSAGE len={0}  {1}  ", buff.Length, tl);
+					uint timeStamp = (uint) buff[0]<<24; 
+					timeStamp |= (uint)buff[1]<<16; 
+					timeStamp |= (uint)buff[2]<<8; 
+					timeStamp |= (uint)buff[3]; 
+					sb.AppendFormat("J1587/J1708 BAD MESSAGE len={0}  {1}  ", buff.Length, timeStamp);
 					foreach (byte b in buff)
 					{
-						s.AppendFormat("{0:D2} ",b);
+						sb.AppendFormat("{0:D2} ",b);
 					}
-					Trace.WriteLine(s.ToString());
+					Trace.WriteLine(sb.ToString());
 					return null;
 				}
 				// The echo flag is passed on as a byte, 1 when echo is on and 0 otherwise.
