@@ -43,7 +43,7 @@ namespace Service.Decoding.J1708
 					uint timeStamp = (uint) buff[0]<<24; 
 					timeStamp |= (uint)buff[1]<<16; 
 					timeStamp |= (uint)buff[2]<<8; 
-					timeStamp |= (uint)buff[3]; 
+					timeStamp |= buff[3]; 
 					sb.AppendFormat("J1587/J1708 BAD MESSAGE len={0}  {1}  ", buff.Length, timeStamp);
 					foreach (byte b in buff)
 					{
@@ -143,13 +143,11 @@ namespace Service.Decoding.J1708
 
             // get first PID
             int? nCurrentPID = j1587msg.PID; // start with core PID
-            uint? extendedPID;
             // Extension PIDs carry the real PID after the identifier byte, so one more byte is
             // skipped.
             if (j1587msg.IsExtensionPID)
             {
-                extendedPID = j1587msg.PID2SpecValue;
-                nCurrentPID = (int?)extendedPID;
+                nCurrentPID = (int?)j1587msg.PID2SpecValue;
                 //Move to the next block with the actual message, strip out the ID Char.
                 nOffset++;
             }
