@@ -53,13 +53,13 @@ namespace Service.Decoding.J1708
 
             ECU ecu = new ECU(msg.MID, MessageType.J1587_MESSAGE, ECUUpdateType.SoftwareId);
 
-            string ssts = DecodeData(msg, dataOffset);
+            string rawContent = DecodeData(msg, dataOffset);
 
-            Trace.WriteLine(string.Format("Rx: PID234 from MID {0} Software Version = {1}", msg.MID, ssts));
+            Trace.WriteLine(string.Format("Rx: PID234 from MID {0} Software Version = {1}", msg.MID, rawContent));
             ecu.SoftwareVersion = string.Empty;
             // Each '*'-separated record is joined with a trailing space, so "A*B*" becomes "A B  "
             // because of the empty last token.
-            string[] tokens = ssts.Split('*');
+            string[] tokens = rawContent.Split('*');
             if (tokens.Length >= 1)
             {
                 for (int i=0 ; i < tokens.Length ; i++)

@@ -52,14 +52,14 @@ namespace Service.Decoding.J1708
 			}
 			//Move to the next block with the actual message, strip out the ID Char.
 			++index;
-			var ssts = string.Empty;
+			var strDecoded = string.Empty;
 			// len counts the skipped identifier byte, so only len - 1 characters are read.
 			for (int i = 0; i < (len - 1);  i++)
 			{
 				if (msg.Message[index+i] > 0x1f && msg.Message[index+i] < 0x7F) // valid ASCII
-					ssts += Convert.ToChar(msg.Message[index+i]); 
+					strDecoded += Convert.ToChar(msg.Message[index+i]); 
 			}
-			return ssts;
+			return strDecoded;
 		}
 
 		public override void DecodeMessage (J1587Message msg, int dataOffset, int dataLen, IMessageObject msgObj)
@@ -83,10 +83,10 @@ namespace Service.Decoding.J1708
 			ECU ecu = new ECU(mid, MessageType.J1587_MESSAGE, ECUUpdateType.MakeModelSerialNo);
 
 
-			string ssts = DecodeData (msg, dataOffset);
+			string rawContent = DecodeData (msg, dataOffset);
 
-			Trace.WriteLine(string.Format("Rx: PID243 from MID {0} Make*Model*SerialNum* = {1}", mid, ssts));
-			var tokens = ssts.Split('*');
+			Trace.WriteLine(string.Format("Rx: PID243 from MID {0} Make*Model*SerialNum* = {1}", mid, rawContent));
+			var tokens = rawContent.Split('*');
 			if (tokens.Length >= 1)
 			{
 				ecu.Make = tokens[0];
