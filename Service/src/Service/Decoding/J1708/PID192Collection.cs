@@ -82,7 +82,7 @@ namespace Service.Decoding.J1708
                     // section 0 replaces the entry still collecting.
                     if (section == 0 && totalSection >= 1)
                     {
-                        PID192Message pm = new PID192Message();
+                        PID192Message newMessage = new PID192Message();
 
                         // new message
                         int actualPIDDataLength = msg.Message[nOffset++]; // actual data -- new variable to track better. nLength is used in subsequent sections to calulate how much data to pull out
@@ -92,23 +92,23 @@ namespace Service.Decoding.J1708
                         {
                             // The buffer reserves two bytes in front of the data for the PID and
                             // the total length.
-                            pm.Message = new byte[actualPIDDataLength + 2];
+                            newMessage.Message = new byte[actualPIDDataLength + 2];
 
-                            pm.CurrentSection = section;
-                            pm.TotalSections = totalSection;
-                            status = pm.Status = PID192Status.PID192_NEED_MORE_SECTIONS;
-                            pm.MID = msg.MID; // always set MID
-                            pm.PID = pidMulti;
+                            newMessage.CurrentSection = section;
+                            newMessage.TotalSections = totalSection;
+                            status = newMessage.Status = PID192Status.PID192_NEED_MORE_SECTIONS;
+                            newMessage.MID = msg.MID; // always set MID
+                            newMessage.PID = pidMulti;
 
-                            pm.Message[0] = pidMulti;
-                            pm.Message[1] = (byte)actualPIDDataLength;
+                            newMessage.Message[0] = pidMulti;
+                            newMessage.Message[1] = (byte)actualPIDDataLength;
 
-                            pm.DataElement = 2;
+                            newMessage.DataElement = 2;
                             // The first section also carries the total length byte, so its payload
                             // is nLength - 3.
-                            Array.Copy(msg.Message, nOffset, pm.Message, pm.DataElement, nLength - 3); // looks like we get across another byte that needs to be excluded!
-							pm.DataElement += nLength - 3;
-                            List.Add(pm);
+                            Array.Copy(msg.Message, nOffset, newMessage.Message, newMessage.DataElement, nLength - 3); // looks like we get across another byte that needs to be excluded!
+							newMessage.DataElement += nLength - 3;
+                            List.Add(newMessage);
                         }
                         else
                         {
