@@ -9,10 +9,10 @@ namespace Service.Decoding
         public readonly byte[] Msg;
         public readonly int Wait;
 
-        public RequestWithWait( byte[] b, int w )
+        public RequestWithWait( byte[] msg, int wait )
         {
-            Msg = b;
-            Wait = w;
+            Msg = msg;
+            Wait = wait;
         }
     }
 
