@@ -78,8 +78,8 @@ namespace Service.Decoding
 
             Trace.WriteLine( $"DecoderMgrHeavyDuty_{ConnKey}.SendECURequests starting." );
 
-            var stop = new Stopwatch();
-            stop.Start();
+            var stopwatch = new Stopwatch();
+            stopwatch.Start();
 
             // Some adapters run into a race condition when responding to roll call polls.
             // Poll a few times (always) rather than wait 
@@ -93,10 +93,10 @@ namespace Service.Decoding
                 }
             }
 
-            stop.Stop();
+            stopwatch.Stop();
 
             // Seconds holds only the seconds part of the time, so a run of 65 s shows as 5.
-            Trace.WriteLine( $"DecoderMgrHeavyDuty_{ConnKey}.SendECURequests took {stop.Elapsed.Seconds} seconds." );
+            Trace.WriteLine( $"DecoderMgrHeavyDuty_{ConnKey}.SendECURequests took {stopwatch.Elapsed.Seconds} seconds." );
         }
 
         protected override void DoRollCall( RP1210Connection conn )
