@@ -16,7 +16,6 @@ namespace Service.Helpers
         {
             // Read once at construction, so drivers installed later appear only in a new helper.
             _vendors = RP1210Impl.GetInstalledDriverImplementations();
-            return;
         }
 
         public List<Vendor> VendorOptions

@@ -24,8 +24,6 @@ namespace Service.Decoding.J1939
                 { 0xEE00, new Messages_Object( "60928", "AddressClaim") }, // ADDRESS CLAIM
                 { 0xFEEC, new Messages_Object( "65260", "Custom" ) } // VIN
             };
-
-            return;
         }
 
         public void DecodeMessage( string connKey, J1939Message j1939msg )
