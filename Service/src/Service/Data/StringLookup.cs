@@ -15,8 +15,8 @@ namespace Service.Data
 
         static StringLookup()
         {
-            var applicationNamespace = typeof(StringLookup)?.Namespace;
-            var assembly = typeof(StringLookup)?.Assembly;
+            var applicationNamespace = typeof(StringLookup).Namespace;
+            var assembly = typeof(StringLookup).Assembly;
             // The resource base name is built from this class's namespace, so moving the class to
             // another namespace breaks every lookup.
             _resourceManSAE = new ResourceManager($"{applicationNamespace}.SAE", assembly);
