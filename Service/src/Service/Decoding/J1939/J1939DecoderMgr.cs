@@ -47,7 +47,7 @@ namespace Service.Decoding.J1939
             try
             {
                 // Frames from the null address 0xFF have no ECU to attach data to.
-                if ( msg.SourceAddress == 0xFF )
+                if ( msg.SourceAddress == Helpers.SA.INVALID )
                 {
                     return;
                 }
