@@ -355,7 +355,7 @@ public static class DLA3WirelessHelpers
         {
             var config = new SCONFIG
             {
-                Parameter = 0x10003,
+                Parameter = (uint)RP1210IoctlConfigs.BLUETOOTH_PAIRING_MODE,
                 Value = (byte)bluetoothPairingState
             };
 
@@ -383,7 +383,7 @@ public static class DLA3WirelessHelpers
         {
             var config = new SCONFIG
             {
-                Parameter = 0x10004,
+                Parameter = (uint)RP1210IoctlConfigs.DEVICE_RESET,
                 Value = 0xdeadbeef
             };
 
