@@ -206,7 +206,7 @@ public static class DLA3WirelessHelpers
     /// </summary>
     public static async Task<WiFiDeviceType> GetWirelessTypeAsync(RP1210Impl rp1210)
     {
-        var res = (WiFiDeviceType) ((byte) WiFiDeviceType.NotPresent);
+        var res = WiFiDeviceType.NotPresent;
         await Task.Run(() =>
         {
             lock (_wirelessDeviceAccess)

@@ -674,10 +674,10 @@ namespace Pelroria
 
             EndPoint remoteEndPoint = new IPEndPoint(remoteAddress, 30718);
 
-            initMessage[0] = (byte)0;
-            initMessage[1] = (byte)0;
-            initMessage[2] = (byte)0;
-            initMessage[3] = (byte)0xF6;
+            initMessage[0] = 0;
+            initMessage[1] = 0;
+            initMessage[2] = 0;
+            initMessage[3] = 0xF6;
 
             try
             {
