@@ -78,7 +78,6 @@ namespace Pelroria
             // events are counted once.
             if (_usbPluggedInWatcher == null)
             {
-                WqlEventQuery query = new WqlEventQuery();
                 // WITHIN 2 asks WMI to poll for new Plug and Play entities every 2 seconds. A
                 // plug-in can therefore be seen up to about 2 seconds late.
                 _usbPluggedInWatcher = new ManagementEventWatcher(new WqlEventQuery("SELECT * FROM __InstanceCreationEvent " + " WITHIN 2 WHERE TargetInstance ISA 'Win32_PnPEntity'"));
@@ -429,7 +428,6 @@ namespace Pelroria
             } //rof
 
             // Make sure we only return adapters that are of the current OEM or Unreachable
-            var filteredCompleteDeviceList = new List<DeviceInfo>(); // this is a filtered set (filtered by the OEM)
             foreach (DeviceInfo x in completeDeviceList)
             {
                 // Unreachable favourites are kept whatever OEM they report, so they stay visible
@@ -437,7 +435,6 @@ namespace Pelroria
                 if ((x.OnlineStatus == OnlineStatus.Unreachable) || (x.OEMID == _oemId))
                 {
                     adapters.Add(x);
-                    filteredCompleteDeviceList.Add(x);
                     newAdaptersFound++;
                 }
             }// rof
@@ -531,7 +528,6 @@ namespace Pelroria
             {
                 using (ManagementObjectCollection mbs = searcher.Get())
                 {
-                    List<string> keys = new List<string>();
                     foreach (var item in mbs)
                     {
                         // Each returned object is disposed, and the collection Count is read
