@@ -420,21 +420,21 @@ namespace Pelroria
 
                 // now that we have found an adapter, we have a wireless. So find all of the other nics in our list with the same mac address and fill in the details on the
                 // instance of this wireless device with all of the application based information.
-                var discoveredWithTotalCount = discoveredDevices
+                var addedCount = discoveredDevices
                                                 .Count(device => AddDeviceToAllAdaptersDeviceList(device, ref completeDeviceList));
 
-                totalSearchCount += discoveredWithTotalCount; // this is just for tracking statistics
+                totalSearchCount += addedCount; // this is just for tracking statistics
 
             } //rof
 
             // Make sure we only return adapters that are of the current OEM or Unreachable
-            foreach (DeviceInfo x in completeDeviceList)
+            foreach (DeviceInfo device in completeDeviceList)
             {
                 // Unreachable favourites are kept whatever OEM they report, so they stay visible
                 // in the list.
-                if ((x.OnlineStatus == OnlineStatus.Unreachable) || (x.OEMID == _oemId))
+                if ((device.OnlineStatus == OnlineStatus.Unreachable) || (device.OEMID == _oemId))
                 {
-                    adapters.Add(x);
+                    adapters.Add(device);
                     newAdaptersFound++;
                 }
             }// rof
@@ -479,7 +479,7 @@ namespace Pelroria
                 // read with the device still present is retried on the next search.
                 _lastHandledUsbEventCount = usbPluggedInCounter;
 
-                DLA3WirelessHelpers.ReadWirelessModuleMacAddressAndVersionInfo(rp1210, out _, out var WIFIMAC, out var WIFIVer, out var WFVer, out var BTMAC, out var BTVVer);
+                DLA3WirelessHelpers.ReadWirelessModuleMacAddressAndVersionInfo(rp1210, out _, out var wifiMacAddress, out var wifiDriverVersion, out var wirelessFirmwareVersion, out var bluetoothMacAddress, out var bluetoothDriverVersion);
 
                 _connectedUSBDevice = new DeviceInfo();
                 _connectedUSBDevice.OEMID = _oemId;
@@ -499,11 +499,11 @@ namespace Pelroria
                 }
                 _connectedUSBDevice.Settings = setting;
                 _connectedUSBDevice.DeviceName = setting.DeviceName;
-                _connectedUSBDevice.WirelessFirmwareVersion = WFVer;
-                _connectedUSBDevice.BluetoothHardwareAddress = BTMAC;
-                _connectedUSBDevice.BluetoothDriverVersion = BTVVer;//device driver version
-                _connectedUSBDevice.WiFiHardwareAddress = WIFIMAC;
-                _connectedUSBDevice.WiFiDriverVersion = WIFIVer;
+                _connectedUSBDevice.WirelessFirmwareVersion = wirelessFirmwareVersion;
+                _connectedUSBDevice.BluetoothHardwareAddress = bluetoothMacAddress;
+                _connectedUSBDevice.BluetoothDriverVersion = bluetoothDriverVersion;//device driver version
+                _connectedUSBDevice.WiFiHardwareAddress = wifiMacAddress;
+                _connectedUSBDevice.WiFiDriverVersion = wifiDriverVersion;
             }
             catch (Exception)
             {
@@ -631,10 +631,10 @@ namespace Pelroria
                     WriteDiag($"      Unable to create socket for {nic.IPAddress}");
                     return discoveredList;
                 }
-                foreach (string sss in favoriteList)
+                foreach (string entry in favoriteList)
                 {
                     // A malformed favourite is skipped, and the others are still searched.
-                    if (IPAddress.TryParse(sss, out IPAddress favorite))
+                    if (IPAddress.TryParse(entry, out IPAddress favorite))
                         discoveredList.AddRange(DiscoverDevices(nic, favorite));
                 }
 
@@ -665,7 +665,7 @@ namespace Pelroria
             var discoveredDevices = new List<DeviceInfo>();
             // Socket.Poll takes microseconds, so this is a 2 second quiet period. The search for
             // one address lasts at least 2 seconds, plus 2 seconds after the last reply.
-            int ticks = 2000000;
+            int pollTimeoutMicroseconds = 2000000;
             byte[] initMessage = new byte[4]; // this might be ok with just one byte, but 4 was in the original mfg code
 
             EndPoint remoteEndPoint = new IPEndPoint(remoteAddress, 30718);
@@ -700,7 +700,7 @@ namespace Pelroria
                         throw new SocketException();
                     }
 
-                    if (!_socket.Poll(ticks, SelectMode.SelectRead))
+                    if (!_socket.Poll(pollTimeoutMicroseconds, SelectMode.SelectRead))
                     {
                         break;
                     }
@@ -710,9 +710,9 @@ namespace Pelroria
                     int bytesReceived = _socket.ReceiveFrom(rxdata, ref rxRemoteEndPoint);
                     if (bytesReceived > 0)
                     {
-                        byte[] close = new byte[bytesReceived];
-                        Array.Copy(rxdata, close, bytesReceived);
-                        TraceBytes(close, $"({((IPEndPoint)rxRemoteEndPoint).Address}) Rx ({bytesReceived:D4}): ");
+                        byte[] received = new byte[bytesReceived];
+                        Array.Copy(rxdata, received, bytesReceived);
+                        TraceBytes(received, $"({((IPEndPoint)rxRemoteEndPoint).Address}) Rx ({bytesReceived:D4}): ");
                     }
 
                     // 78 bytes is the minimum fixed part that DeviceInfoFromDiscoveryData reads: 2
