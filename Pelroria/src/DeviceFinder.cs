@@ -826,7 +826,7 @@ namespace Pelroria
             return socket;
         }
 
-        private Socket CreateTcpSocket(IPAddress ipAddress, int nLocalPort)
+        private Socket CreateTcpSocket(IPAddress ipAddress, int nRemotePort)
         {
             Socket socket;
             if (ipAddress == null)
@@ -837,7 +837,7 @@ namespace Pelroria
             try
             {
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                socket.Connect(ipAddress, nLocalPort);
+                socket.Connect(ipAddress, nRemotePort);
             }
             catch
             {
@@ -873,12 +873,12 @@ namespace Pelroria
         }
 
         //Parse out the discovery bytes into an object 
-        private static DeviceInfo DeviceInfoFromDiscoveryData(byte[] initdata)
+        private static DeviceInfo DeviceInfoFromDiscoveryData(byte[] discoveryData)
         {
             var info = new DeviceInfo();
             info.WirelessMode = AdapterWirelessMode.WiFi;
 
-            using (var ms = new MemoryStream(initdata))
+            using (var ms = new MemoryStream(discoveryData))
             {
                 using (var br = new BinaryReader(ms))
                 {
