@@ -10,20 +10,20 @@ internal static class StreamHelper
     public static string ReadString(this Stream stream, Int32 count)
     {
         var buf = new char[count];
-        var lastNull = -1;
+        var firstNull = -1;
         int i;
         for (i = 0; i < count; i++)
         {
             buf[i] = (char)Math.Max(stream.ReadByte(), 0);
-            if ((0 == buf[i]) && (-1 == lastNull))
-                lastNull = i;
+            if ((0 == buf[i]) && (-1 == firstNull))
+                firstNull = i;
         }
 
-        if ((i == count) && (-1 == lastNull))
-            lastNull = count;
-        else if (-1 == lastNull)
+        if ((i == count) && (-1 == firstNull))
+            firstNull = count;
+        else if (-1 == firstNull)
             return null;
-        return new string(buf, 0, lastNull);
+        return new string(buf, 0, firstNull);
     }
 
     /// <summary>
