@@ -131,12 +131,12 @@ public class NetworkAdapterInfo
     {
         get
         {
-            var ipHarware = NetworkInterface.GetIPProperties();
-            foreach (var unicastIPAddressInformation in ipHarware.UnicastAddresses)
+            var ipProperties = NetworkInterface.GetIPProperties();
+            foreach (var unicastIPAddressInformation in ipProperties.UnicastAddresses)
                 if (unicastIPAddressInformation.Address.ToString().Split('.').Length == 4)
                     return unicastIPAddressInformation;
 
-            return ipHarware.UnicastAddresses[0];
+            return ipProperties.UnicastAddresses[0];
         }
     }
 
