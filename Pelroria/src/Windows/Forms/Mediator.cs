@@ -13,8 +13,8 @@ public static class Mediator
 
     public static void Add(string ID, Form nsiForm)
     {
-        var type = new NsiForm(ID, nsiForm);
-        m_activeForms.Add(type);
+        var entry = new NsiForm(ID, nsiForm);
+        m_activeForms.Add(entry);
     }
 
     public static Form GetForm(string ID)
@@ -24,7 +24,7 @@ public static class Mediator
 
     public static void Remove(string ID)
     {
-        var type = m_activeForms.GetNsiFormFromID(ID);
-        if (type != null) m_activeForms.Remove(type);
+        var entry = m_activeForms.GetNsiFormFromID(ID);
+        if (entry != null) m_activeForms.Remove(entry);
     }
 }

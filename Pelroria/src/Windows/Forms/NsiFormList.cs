@@ -10,9 +10,9 @@ namespace Pelroria.Windows.Forms;
 [ComVisible(false)]
 public class NsiFormList : CollectionBase
 {
-    public int Add(NsiForm type)
+    public int Add(NsiForm entry)
     {
-        return InnerList.Add(type);
+        return InnerList.Add(entry);
     }
 
     public Form GetFormFromID(string ID)
@@ -33,9 +33,9 @@ public class NsiFormList : CollectionBase
         return null;
     }
 
-    public void Remove(NsiForm type)
+    public void Remove(NsiForm entry)
     {
-        InnerList.Remove(type);
+        InnerList.Remove(entry);
     }
 
     public NsiForm this[int index] => (NsiForm)InnerList[index];
