@@ -40,8 +40,7 @@ public class FormDiagnostics : Form
         {
             if (textBox1.InvokeRequired)
             {
-                var del = new WriteDiagHandler(OnWriteDiag);
-                Invoke(del, msg);
+                Invoke(new WriteDiagHandler(OnWriteDiag), msg);
             }
             else
             {

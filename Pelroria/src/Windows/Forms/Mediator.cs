@@ -13,8 +13,7 @@ public static class Mediator
 
     public static void Add(string ID, Form nsiForm)
     {
-        var entry = new NsiForm(ID, nsiForm);
-        m_activeForms.Add(entry);
+        m_activeForms.Add(new NsiForm(ID, nsiForm));
     }
 
     public static Form GetForm(string ID)
