@@ -34,11 +34,11 @@ namespace AdapterTool.Helpers
             try
             {
                 // default mutex to ensure only one instance of application runs at a time
-                bool ApplicationRunning;
+                bool createdNew;
                 // createdNew false means another instance already holds the mutex, so this one
                 // exits with code 0.
-                mutex = new Mutex(true, mutexName, out ApplicationRunning);
-                if (!ApplicationRunning)
+                mutex = new Mutex(true, mutexName, out createdNew);
+                if (!createdNew)
                 {
                     MessageBox.Show(Service.Properties.Resources.AdapterToolAlreadyRunning, Service.Properties.Resources.AdapterTool, MessageBoxButton.OK, MessageBoxImage.Information);
                     Environment.Exit(0);
