@@ -113,7 +113,7 @@ namespace Shared.Wireless
                     // After a successful removal (status 0) the worker waits five seconds before
                     // completing, giving the system time to drop the device before it is searched
                     // for again.
-                    if (0 == device.Remove())
+                    if (ERROR_SUCCESS == device.Remove())
                         Task.Delay(5000).Wait();
                     return;
                 });
