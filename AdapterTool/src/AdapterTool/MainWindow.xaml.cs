@@ -34,8 +34,7 @@ namespace AdapterTool
 
         private void InitializeAdapterSelectionDropdown()
         {
-            ConnectInfoHelper chHelper = new ConnectInfoHelper();
-            List<Vendor> installedAdapters = chHelper.VendorOptions;
+            List<Vendor> installedAdapters = new ConnectInfoHelper().VendorOptions;
             _adapterToolViewModel.GetListOfVendors(_adapterToolViewModel.AppInfo.PreferredAdapters, installedAdapters);
         }
 
