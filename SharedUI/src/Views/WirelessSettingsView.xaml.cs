@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Shared;
-using AdaptersDataGrid = System.Windows.Controls.DataGrid;
 using Button = System.Windows.Controls.Button;
 
 namespace SharedUI.Views
