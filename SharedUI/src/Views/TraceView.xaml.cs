@@ -87,9 +87,8 @@ public partial class TraceView : UserControl, IComponentConnector
                     {
                         // Any failure while preparing the folder is reported as the
                         // cannot-open-or-create-trace-file error, naming the file.
-                        var exception = new RP1210CommunicationSystemException(RP1210CommunicationSystemException.SystemErrors.CannotOpenOrCreateTraceFile);
                         MessageBox.Show(
-                            ErrorCodeToUserString.FromRP1210SystemExceptionError(exception.ErrorCode, TraceViewModel.FileName), string.Empty,
+                            ErrorCodeToUserString.FromRP1210SystemExceptionError(RP1210CommunicationSystemException.SystemErrors.CannotOpenOrCreateTraceFile, TraceViewModel.FileName), string.Empty,
                             MessageBoxButton.OK, MessageBoxImage.Error);
                         // Returning here leaves the timer stopped and recording not started.
                         return;
