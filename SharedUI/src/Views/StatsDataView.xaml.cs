@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Threading;
 using Shared.Stats;
 
@@ -10,7 +9,7 @@ namespace SharedUI.Views
 /// <summary>
 /// Interaction logic for StatsDataView.xaml
 /// </summary>
-public partial class StatsDataView : UserControl, IDisposable, IComponentConnector
+public partial class StatsDataView : UserControl, IDisposable
 {
     /// <summary>
     /// Tick runs on the UI thread, so the handler can update bound data directly.

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using Pelroria.RP1210.Communication;
 using Service.Helpers;
 using Service.Properties;
@@ -15,7 +14,7 @@ namespace SharedUI.Views
 /// <summary>
 /// Interaction logic for TraceView.xaml
 /// </summary>
-public partial class TraceView : UserControl, IComponentConnector
+public partial class TraceView : UserControl
 {
     private readonly DispatcherTimer _dispatcherTimer;
     private int _elapsedSeconds;
