@@ -144,7 +144,7 @@ namespace Shared.Wireless
 
         /// <summary>
         /// Query the system about the selected/preferred Wireless device. Note the
-        /// disposition/kill of <code>PelroriaDevices.RP1210Impl</code> since it’s necessary 
+        /// disposition/kill of <code>Pelroria.RP1210.Communication.RP1210Impl</code> since it’s necessary 
         /// when done using it.
         /// </summary>
         /// <returns></returns>
